@@ -248,7 +248,7 @@ public class GameManager : MonoBehaviour
         {
             LoadLevelOrder(scene);
             firstLoadExecuted = true;
-            menuRoot = FindObjectOfType<MainMenu>().gameObject;
+            menuRoot = FindObjectOfType<Menu>().gameObject;
             if (SceneManager.GetActiveScene().name != "Menu")
             {
                 SceneManager.UnloadSceneAsync("Menu");
@@ -421,6 +421,7 @@ public class GameManager : MonoBehaviour
             {
                 if (!noLoadNames.Contains(SceneManager.GetActiveScene().name) && FindObjectOfType<PlayerController>().state != PlayerController.PlayerStates.Locked)
                 {
+                    ui.timeOutPanel.TriggerTimeout();
                 }
             }
 

@@ -43,8 +43,8 @@ public partial class LevelSelectController : MonoBehaviour
     /// </summary>
     void BuildLevelSelectBranches()
     {
-        // Extents start inverted so any real position would widen them; no code here widens them,
-        // so the camera clamp runs against these start values.
+        // Extents start inverted so any real position widens them; PlaceNode widens them to cover
+        // every node it places.
         minExtent = new Vector3(9999,9999,0);
         maxExtent = new Vector3(-9999,-9999,0);
         
@@ -360,7 +360,7 @@ public partial class LevelSelectController : MonoBehaviour
     private void HandleTouchCameraMove()
     {
         // No dragging while the help screen is open.
-        if (Menu.state == Menu.State.HELP)
+        if (Menu.state == MenuState.HelpScreen)
         {
             return;
         }

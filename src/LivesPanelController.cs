@@ -72,8 +72,8 @@ public class LivesPanelController : MonoBehaviour
 
     private void OnPlayderDieAnimFinished(Message obj)
     {
-        // The life bar only shrinks while the spawn point is Locked.
-        if (GameManager.instance.theSpawnPoint.state != SpawnPoint.States.Locked)
+        // The life bar only shrinks while the spawn point is Idle.
+        if (GameManager.instance.theSpawnPoint.state != SpawnPointState.Idle)
         {
             return;
         }

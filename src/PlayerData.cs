@@ -226,10 +226,6 @@ public class SceneList : ScriptableObject
     public List<string> sceneNames;
 }
 
-/// <summary>
-/// Undecided is 0 and is the state every level has before loading or unlocking decides it.
-/// </summary>
-public enum LevelUnlockState { Undecided = 0, Locked, Unlocked, Finished }
 /*
 Locked: The player has no access to the level. The lock is displayed.
 Unlocked: The player has access to the level. The lock is displayed too, but it has been opened.

@@ -59,9 +59,9 @@ public class TutorialVanishController : MonoBehaviour
 
     private void ExecInit()
     {
-        // Shown only in level_to_show and only while the game state is Play; otherwise it stays
+        // Shown only in level_to_show and only while the game state is Running; otherwise it stays
         // hidden.
-        if (SceneManager.GetActiveScene().name == level_to_show && GameManager.instance.gameState == GameState.Play)
+        if (SceneManager.GetActiveScene().name == level_to_show && GameManager.instance.gameState == GameState.Running)
             {
                 gameObject.SetActive(true);
                 hasBeenShown = true;
