@@ -58,7 +58,11 @@ public static class Host
                 GameObject target = Find(rest);
                 if (target == null)
                     return "no active object named " + rest + "\n";
+                // A click is input too: the frame it lands in has a key or button down.
+                Input.SetAnyKey(true);
                 Engine.Click(target);
+                Engine.Frame();
+                Input.SetAnyKey(false);
                 Engine.Run(Settle);
                 return "";
             case "set":
@@ -146,13 +150,19 @@ public static class Host
         }
         else
         {
+            PlayerData data = gm.playerData;
             sb.AppendLine("menu: " + Menu.state + "   camera: " + Camera.main.transform.position);
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "options: sfx {0} (source {1}), music {2} (source {3}), sensitivity {4:0.##}, wall symbols {5}, vibration {6}, zoom {7}",
+                data.sfxVolume, gm.sfxSource.volume, data.musicVolume, gm.musicSource.volume, data.swipeSensitivity, data.labelWalls, data.useVibration, data.zoomAmount));
+            sb.AppendLine("map: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<LevelSelectNode>().Select(n =>
+                n.levelName + " " + (Vector2)n.transform.position + (n.starSprite.enabled ? " star" : ""))));
         }
-        sb.AppendLine("visible: " + string.Join(", ", Engine.AllObjects().Where(go => go.activeInHierarchy && (IsPanel(go.name) || go.GetComponent<VideoPlayer>()?.enabled == true)).Select(go => go.name)));
+        sb.AppendLine("visible: " + string.Join(", ", Engine.AllObjects().Where(go => go.activeInHierarchy && (IsPanel(go.name) || go.GetComponent<VideoPlayer>()?.isPlaying == true)).Select(go => go.name)));
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
             sb.AppendLine("text " + t.name + ": " + t.text.Replace("\n", " "));
         foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.GetComponent<RectTransform>() != null))
             sb.AppendLine("text " + t.name + ": " + t.text);
+        sb.AppendLine("device: last sound " + gm.sfxSource.lastPlayedClip?.name + ", vibrations " + string.Join(" ", AndroidJavaObject.vibrations) + " ms");
         sb.AppendLine("levels: " + string.Join(", ", Scenes.Levels.Select(l => l + " " + gm.playerData.GetLevelData(l).unlockState)));
         sb.AppendLine("branches: " + string.Join(", ", gm.playerData.unlockedBranches) + "   last played: " + gm.playerData.lastPlayedLevel);
         return sb.ToString();
@@ -161,7 +171,7 @@ public static class Host
     static bool IsPanel(string name)
     {
         return name.EndsWith("Panel") || name.EndsWith("Screen") || name.EndsWith("Tutorial") || name.EndsWith("Hint")
-            || name == "PauseMenu" || name == "SlimeLow" || name == "SlimeHigh" || name == "WalkTarget(Clone)";
+            || name == "PauseMenu" || name.StartsWith("HelpImage") || name == "SlimeLow" || name == "SlimeHigh" || name == "WalkTarget(Clone)";
     }
 
     static void ShowBoard(StringBuilder sb, GameManager gm)
@@ -181,6 +191,7 @@ public static class Host
         }
         sb.AppendLine("player: " + player.playerPos + " " + player.state + " lives " + player.lives
             + "   companion: " + (companion != null ? companion.tilePosition + " " + companion.state : "none"));
+        sb.AppendLine("camera: " + Camera.main.transform.position);
         foreach (EnemyController enemy in EnemyController.activeEnemies)
             sb.AppendLine("enemy: " + enemy.currentTilePosition + " " + enemy.state);
     }
