@@ -179,13 +179,14 @@ public static class Host
         PlayerController player = gm.player;
         SpawnPointController companion = gm.theSpawnPoint;
         BoundsInt bounds = gm.tilemap.cellBounds;
+        List<Vector3Int> switches = UnityEngine.Object.FindObjectsOfType<SwitchObject>().Select(s => s.tilemapPosition).ToList();
         for (int y = bounds.yMax - 1; y >= bounds.yMin; y--)
         {
             StringBuilder row = new StringBuilder();
             for (int x = bounds.xMin; x < bounds.xMax; x++)
             {
                 Vector3Int cell = new Vector3Int(x, y, 0);
-                row.Append(Cell(gm, cell, player, companion));
+                row.Append(Cell(gm, cell, player, companion, switches));
             }
             sb.AppendLine(row.ToString());
         }
@@ -196,7 +197,7 @@ public static class Host
             sb.AppendLine("enemy: " + enemy.currentTilePosition + " " + enemy.state);
     }
 
-    static char Cell(GameManager gm, Vector3Int cell, PlayerController player, SpawnPointController companion)
+    static char Cell(GameManager gm, Vector3Int cell, PlayerController player, SpawnPointController companion, List<Vector3Int> switches)
     {
         if (player.playerPos == cell && player.state != PlayerController.PlayerStates.Suspended)
             return 'P';
@@ -210,7 +211,7 @@ public static class Host
             return 'W';
         if (PortalController.tilesWithPortals.Contains(cell))
             return 'o';
-        if (UnityEngine.Object.FindObjectsOfType<SwitchObject>().Any(s => s.tilemapPosition == cell))
+        if (switches.Contains(cell))
             return 's';
         TileBase tile = gm.tilemap.GetTile(cell);
         if (tile == null)
