@@ -68,9 +68,8 @@ partial class BlonkAnimation
 
             movingEyeball = true;
             speed = eyeballMovementSpeed;
-            // The target is picked around the eye bone's local position plus centerOffset, but it
-            // is applied to the eyeCenter bone.
-            Vector2 targetPos = (Vector2)eye.localPosition + centerOffset + (Random.insideUnitCircle * eyeCenterMoveRadius);
+            // The target is picked around the eyeCenter bone's default position plus centerOffset.
+            Vector2 targetPos = eyeCenterDefaultPos + centerOffset + (Random.insideUnitCircle * eyeCenterMoveRadius);
 
             while (Vector2.Distance(eyeCenter.localPosition, targetPos) > 0.01f)
             {

@@ -349,6 +349,7 @@ public partial class BlonkAnimation : MonoBehaviour
         }
         // Snaps straight to the default pose with no blend.
         SetAllTransforms(defaultBoneTransformInfo);
+        throwing = false;
     }
 
     private void OnPlayerWalkedAgainstWall(Message obj)

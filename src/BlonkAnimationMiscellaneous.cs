@@ -97,6 +97,7 @@ partial class BlonkAnimation
 
         if (moving || throwing)
         {
+            walkingIntoWall = false;
             walkIntoWallCR = null;
             yield break;
         }

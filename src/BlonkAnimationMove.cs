@@ -522,16 +522,15 @@ partial class BlonkAnimation
             mouth.localPosition = Vector2.Lerp(mouthDefaultPos, mouthTargetPos, moveCurveGraphValue);
             eye.localPosition = Vector2.Lerp(eyeDefaultPos, eyeTargetPos, moveCurveGraphValue);
 
-            // All three moving bones shrink from 1 to 0 in phase one, even though the Part1 vector
-            // is 0.5.
-            primaryBoneToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart2, moveCurveGraphValue);
-            secondBone1ToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart2, moveCurveGraphValue);
-            secondBone2ToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart2, moveCurveGraphValue);
+            // All three moving bones shrink from 1 to the Part1 scale in phase one.
+            primaryBoneToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart1, moveCurveGraphValue);
+            secondBone1ToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart1, moveCurveGraphValue);
+            secondBone2ToMove.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart1, moveCurveGraphValue);
 
             if (dir == MoveDirections.LEFT || dir == MoveDirections.RIGHT)
             {
-                eye.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart2, moveCurveGraphValue);
-                mouth.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart2, moveCurveGraphValue);
+                eye.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart1, moveCurveGraphValue);
+                mouth.localScale = Vector2.Lerp(startScaleMovementBones, endScaleForMovementBonesPart1, moveCurveGraphValue);
             }
             else if (dir == MoveDirections.DOWN)
             {

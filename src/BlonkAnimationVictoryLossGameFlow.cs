@@ -82,9 +82,9 @@ partial class BlonkAnimation
         shakingAfterMove = false;
         walkingIntoWall = false;
         SetAllTransforms(respawn_KeyFrame1);
-        // Range(0, 1) with ints always returns 0, so only the first entry of respawn_KeyFrame2 is
-        // used. A move, throw or wall bump cuts the blend short.
-        yield return StartCoroutine(LerpEverything(respawnDuration, false, AnimationCancelCondition.PLAYER_INPUT_ALL, respawn_KeyFrame2[UnityEngine.Random.Range(0, 1)]));
+        // Blends to a random entry of respawn_KeyFrame2. A move, throw or wall bump cuts the blend
+        // short.
+        yield return StartCoroutine(LerpEverything(respawnDuration, false, AnimationCancelCondition.PLAYER_INPUT_ALL, respawn_KeyFrame2[UnityEngine.Random.Range(0, respawn_KeyFrame2.Length)]));
 
         // Idle starts after the blend whether it finished or was cancelled.
         StartIdleAnimations();
