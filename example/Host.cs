@@ -157,7 +157,7 @@ public static class Host
             sb.AppendLine("map: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<LevelSelectNode>().Select(n =>
                 n.levelName + " " + (Vector2)n.transform.position + (n.starSprite.enabled ? " star" : ""))));
         }
-        sb.AppendLine("visible: " + string.Join(", ", Engine.AllObjects().Where(go => go.activeInHierarchy && (IsPanel(go.name) || go.GetComponent<VideoPlayer>()?.isPlaying == true)).Select(go => go.name)));
+        sb.AppendLine("visible: " + string.Join(", ", Engine.AllObjects().Where(go => go.activeInHierarchy && (IsPanel(go.name) || go.GetComponent<VideoPlayer>()?.isPlaying == true)).Select(go => go.GetComponent<VideoPlayer>() is VideoPlayer vp ? go.name + " (video " + vp.clip.name + ")" : go.name)));
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
             sb.AppendLine("text " + t.name + ": " + t.text.Replace("\n", " "));
         foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.GetComponent<RectTransform>() != null))

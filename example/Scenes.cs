@@ -65,8 +65,8 @@ static class Scenes
         Add<TutorialController>(managerObject, ("highlightArrowPrefab", arrow), ("rectHighlightArrowPrefab", rectArrow));
         AudioSource sfx = Add<AudioSource>(Obj("SfxSource", managerObject));
         AudioSource music = Add<AudioSource>(Obj("MusicSource", managerObject));
-        Set(manager, "intro", new VideoClip { name = "Intro", length = 1.0 });
-        Set(manager, "outro", new VideoClip { name = "Outro", length = 1.0 });
+        Set(manager, "intro", new VideoClip { name = "Intro", length = 3.0 });
+        Set(manager, "outro", new VideoClip { name = "Outro", length = 3.0 });
         Set(manager, "timeoutTime", 30f);
         Set(manager, "walkSequenceTargetPrefab", walkTarget);
         Set(manager, "gitterSprite", Sprite("Gitter"));
@@ -459,6 +459,8 @@ static class Scenes
         Set(animation, "allTransforms", all);
         Set(animation, "eyelidUpper", eyelidUpper);
         Set(animation, "eyelidLower", eyelidLower);
+        // One wall bump keyframe per move direction: up, down, left, right.
+        Set(animation, "walkIntoWall_Keyframes", Enumerable.Range(0, 4).Select(i => Pose(all, 0.3f)).ToArray());
         FillAnimationData(animation, all, new[] { mouth, mouthTop, mouthBottom, mouthLeft, mouthRight });
 
         GameObject line = Obj("ThrowLine", player);

@@ -58,8 +58,8 @@ public class EnemyController : MonoBehaviour
     public EnemyStates state;
     public static List<EnemyController> activeEnemies;
     /// <summary>
-    /// This counter is shared by all enemies; it goes up once for each PlayerMoved handled and down
-    /// once for each finished move animation.
+    /// This counter is shared by all enemies; it goes up once for each enemy that starts a move and
+    /// down once for each finished move animation.
     /// </summary>
     static int numberOfEnemiesMoving = 0;
     /// <summary>
@@ -165,9 +165,6 @@ public class EnemyController : MonoBehaviour
 
     private void OnPlayerMoved(Message msg)
     {
-        // The counter rises even when CanMove later fails, and in that case no animation completes
-        // to bring it down again.
-        numberOfEnemiesMoving++;
         StartCoroutine(MoveRoutine());
     }
 
@@ -175,10 +172,11 @@ public class EnemyController : MonoBehaviour
     {
         if (CanMove())
         {
+            numberOfEnemiesMoving++;
             state = EnemyStates.Moving;
             yield return new WaitForSeconds(timeToWaitBeforeMove);
             Vector2 dir = new Vector2(currentWalkDirection.x, currentWalkDirection.y);
-            // The enemy is still on the player's tile, so it plays the eating move instead of the
+            // The enemy has stepped onto the player's tile, so it plays the eating move instead of the
             // plain move.
             if (currentTilePosition == GameManager.instance.playerPosition)
             {
@@ -242,6 +240,7 @@ public class EnemyController : MonoBehaviour
             // the reversed direction and stays put.
             currentWalkDirection *= -1;
             turnedAroundLastStep = true;
+            onCorpse = CorpseController.activeCorpses.FirstOrDefault(cc => cc.tilePosition == currentTilePosition + currentWalkDirection);
             tileWeWantToWalkOn = GameManager.instance.tilemap.GetTile(currentTilePosition + currentWalkDirection);
             if (tileWeWantToWalkOn == null || (nextTileNotWalkable(tileWeWantToWalkOn.name) && onCorpse == null) || WallObject.IsWallAt(currentTilePosition + currentWalkDirection))
             {

@@ -101,7 +101,6 @@ public class GameManager : MonoBehaviour
         // Touches are read directly from Input.touches in Update, so they are kept from also
         // producing mouse events.
         Input.simulateMouseWithTouches = false;
-        SwitchObject.SYMBOLS_ENABLED = true;
         messageHub = new MessageHub();
 
         GameObject uiPrefab = Resources.Load("UIPrefab") as GameObject;
@@ -115,6 +114,7 @@ public class GameManager : MonoBehaviour
         datapath = Application.persistentDataPath + "/blonksavegame.bin";
         firstLoadExecuted = false;
         LoadPlayerData();
+        SwitchObject.SYMBOLS_ENABLED = playerData.labelWalls;
         LoadMainMenuAsync();
         FinishFirstInit();
     }

@@ -16,9 +16,6 @@ public class LevelSelectNode : MonoBehaviour, IPointerClickHandler
 
     [SerializeField] private int branchOrderIndex;
 
-    /// <summary>
-    /// Every setter below clears locked, so a click on any node loads its level.
-    /// </summary>
     private bool locked = false;
 
     private void Awake()
@@ -32,9 +29,8 @@ public class LevelSelectNode : MonoBehaviour, IPointerClickHandler
 
     public void SetLocked()
     {
-        // Locked and unlocked nodes look the same here: both use a white tint.
-        GetComponent<SpriteRenderer>().color = Color.white;
-        locked = false;
+        GetComponent<SpriteRenderer>().color = Color.gray;
+        locked = true;
     }
 
     public void SetUnlocked()

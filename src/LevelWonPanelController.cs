@@ -54,6 +54,7 @@ public class LevelWonPanelController : MonoBehaviour
         // First Init UI
         this.mainMenuButton.onClick.AddListener(LoadMainMenu);
         this.nextLevelButton.onClick.AddListener(LoadNextLevel);
+        this.retryButton.onClick.AddListener(RetryLevel);
         likedToggle.onValueChanged.AddListener(OnLikedToggleTriggered);
         dislikedToggle.onValueChanged.AddListener(OnDislikedToggleTriggered);
 

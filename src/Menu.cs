@@ -119,12 +119,13 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// Only Portals and Final have a slime animation; other branches in the list are ignored.
+    /// Only Portals and Final have a slime animation; other branches in the list are ignored, and
+    /// so is Portals once its animation has played.
     /// </summary>
     private void GameManager_EnteredMainMenuWithUnlockedProgressionBranches(List<ProgressionBranch> list)
     {
 
-        if (list.Contains(ProgressionBranch.Portals))
+        if (list.Contains(ProgressionBranch.Portals) && !GameManager.instance.playerData.levelBranchSplitAnimationPlayed)
         {
             focusLowerSlime = true;
         }

@@ -340,7 +340,7 @@ public class PlayerController : MonoBehaviour
 
     /// <summary>
     /// The player comes back on the companion while lives are left and the companion lies still on
-    /// a tile; otherwise the level is lost.
+    /// a tile, Locked if a pause came while it was dead; otherwise the level is lost.
     /// </summary>
     void OnDiedInLavaAnimationFinished(Message msg)
     {
@@ -349,7 +349,7 @@ public class PlayerController : MonoBehaviour
         {
             playerPos = companion.tilePosition;
             transform.position = GameManager.instance.tilemap.CellToWorld(playerPos);
-            state = PlayerStates.Alive;
+            state = GameManager.instance.gameState == GameState.Paused ? PlayerStates.Locked : PlayerStates.Alive;
             MessageHub.PushQueue(new Message(MessageType.PlayerRespawned, this));
         }
         else

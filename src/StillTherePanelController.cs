@@ -13,11 +13,7 @@ public class StillTherePanelController : MonoBehaviour
     /// Static so other scripts can check whether the timeout panel is up.
     /// </summary>
     public static bool timeoutTriggered = false;
-    /// <summary>
-    /// Set to float.MaxValue, so as written the countdown loop keeps running and never falls
-    /// through to the return to the menu.
-    /// </summary>
-    private float timeoutTime = float.MaxValue;
+    private float timeoutTime = 10;
     private Coroutine timeoutRoutine;
 
     [SerializeField] Text stillThereText;

@@ -14,7 +14,7 @@ public class VibrationController
     {
         //gotta trigger the handheld vibration once, otherwise
         //custom vibration patterns won't work
-        if (Application.isEditor)
+        if (!Application.isEditor)
         {
             Handheld.Vibrate();
         }

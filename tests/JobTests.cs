@@ -105,7 +105,7 @@ public class JobTests
     [Fact]
     public void Job04_OptionsReachTheAudioSourcesAndAreStored()
     {
-        Boot();
+        string dir = Boot();
         Do("click SkipNoButton", "click OptionsButton", "set SfxSlider 0.5", "set MusicSlider 0.25",
             "set SensitivitySlider 0.5", "set WallSymbolsToggle false", "set VibrationToggle false", "set ZoomSlider 2");
         Assert.Equal(0.5f, GM.sfxSource.volume);
@@ -117,6 +117,11 @@ public class JobTests
         Assert.False(GM.playerData.useVibration);
         Assert.False(GM.ui.useVibration);
         Assert.Equal(3f, GM.playerData.zoomAmount);
+
+        // The next start takes the wall symbols option from the saved progress.
+        Do("quit");
+        Boot(dir);
+        Assert.False(SwitchObject.SYMBOLS_ENABLED);
     }
 
     [Fact]
@@ -143,7 +148,13 @@ public class JobTests
     public void Job06_TheLevelMapIsLaidOutClampsTheCameraDissolvesTheSlimeOnceAndLoadsLevels()
     {
         Boot();
-        Do("click SkipNoButton", "click 0-15", "swipe right", "swipe right", "swipe right", "swipe right", "wait 2", "click NextLevelButton", "wait 1");
+        Do("click SkipNoButton", "click LevelSelectButton", "click 0-02");
+        Assert.Equal("Menu", Scene);
+        Assert.Equal(Color.gray, Obj("0-02").GetComponent<SpriteRenderer>().color);
+
+        Do("click MapBackButton");
+        PlayToTheSplitLevel();
+        Do("swipe right", "swipe right", "swipe right", "swipe right", "wait 2", "click NextLevelButton", "wait 1");
         // Back from the split level: the level map, the camera on the slime, which dissolves.
         Assert.Equal("Menu", Scene);
         Assert.Equal(MenuState.LevelSelect, Menu.state);
@@ -157,15 +168,14 @@ public class JobTests
         Assert.Equal(new Vector3(5, 3, 0), Obj("0-02").transform.position);
         Assert.Equal(new Vector3(0, 6, 0), Obj("0-15").transform.position);
         Assert.Equal(Obj("Adapter1").transform.position + new Vector3(5, 0, 0), Obj("1-01").transform.position);
-        // 0-02 is still locked, so the rest of its branch shows locked, finished 0-15 too.
-        Assert.False(Obj("0-15").GetComponent<LevelSelectNode>().starSprite.enabled);
+        Assert.True(Obj("0-15").GetComponent<LevelSelectNode>().starSprite.enabled);
         Assert.Equal(2, Obj("0-02").transform.Cast<Transform>().Count(t => t.name.StartsWith("NodeConnector") || t.name.StartsWith("Pipe")));
 
         for (int i = 0; i < 8; i++)
             Do("swipe left");
         Assert.Equal(10f, Camera.main.transform.position.x);
 
-        Do("click 0-01", "click PauseButton", "click PauseMenuButton");
+        Do("click 0-01", "wait 2", "click PauseButton", "click PauseMenuButton");
         Assert.Equal("Menu", Scene);
         Assert.False(Active("SlimeLow"));
         Do("click 2-01");
@@ -183,7 +193,7 @@ public class JobTests
         Assert.True(Find<VideoPlayer>().isPlaying);
         Assert.Equal(1f, Camera.main.farClipPlane);
         Assert.False(GM.ui.gameObject.activeSelf);
-        Engine.Run(1.5f);
+        Engine.Run(3f);
         Assert.Equal(1000f, Camera.main.farClipPlane);
         Assert.True(GM.ui.gameObject.activeSelf);
 
@@ -222,6 +232,9 @@ public class JobTests
         Assert.Equal(Cell(3, 2), Assert.Single(CorpseController.activeCorpses).tilePosition);
         Assert.Equal(Cell(1, 2), Player.playerPos);
         Assert.Equal("Lifebar 2", Obj("Lifebar").GetComponent<Image>().sprite.name);
+        // The bridge tutorial pauses the game while the player is dead; the respawned player waits.
+        Do("swipe down");
+        Assert.Equal(Cell(1, 2), Player.playerPos);
 
         Do("click BridgeTutorialContinue", "swipe right", "swipe right", "swipe right");
         Assert.Equal(Cell(4, 2), Player.playerPos);
@@ -312,23 +325,34 @@ public class JobTests
     public void Job14_TheGoalWinsOpensTheNextLevelAndAfterTheLastTheOutroPlays()
     {
         Boot();
-        Do("click SkipNoButton", "click StartButton", "wait 1", "swipe right", "click MoveTutorialContinue", "swipe right", "swipe right", "swipe right");
+        Do("click SkipNoButton", "click StartButton", "wait 2", "swipe right", "click MoveTutorialContinue", "swipe right", "swipe right", "swipe right");
         Assert.Equal(LevelUnlockState.Finished, State("0-01"));
         Assert.Equal(LevelUnlockState.Unlocked, State("0-02"));
+        Assert.Equal("0-02", GM.playerData.lastPlayedLevel);
         Assert.Equal("Level complete", AnalyticsEvent.sent.Last().Key);
         Do("wait 1");
         Assert.True(Active("LevelWonPanel"));
         Assert.True(Obj("NextLevelButton").GetComponent<Button>().interactable);
         Assert.True(Vector2.Distance(new Vector2(5, 1), Camera.main.transform.position) < 0.2f);
-        Do("click LikeToggle", "click NextLevelButton");
+        Do("click RetryButton");
+        Assert.False(Obj("LevelWonPanel").activeSelf);
+        Assert.Equal(Cell(1, 1), Player.playerPos);
+        Do("swipe right", "swipe right", "swipe right", "swipe right", "wait 1", "click LikeToggle", "click NextLevelButton");
         Assert.Equal("0-01 evaluated", AnalyticsEvent.sent.Last().Key);
         Assert.Equal("Liked", AnalyticsEvent.sent.Last().Value["evaluationResult"]);
         Assert.Equal("0-02", Scene);
 
-        Level("5-10");
-        Do("swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "wait 1", "click NextLevelButton");
+        // The skip finishes three levels; the example's menu opens Final at five.
+        Level("1-01");
+        Do("swipe down", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "swipe up", "wait 2");
+        Assert.DoesNotContain(ProgressionBranch.Final, GM.playerData.unlockedBranches);
+        // 4-01 (#S.b.BG#): the companion thrown onto switch b holds wall B open.
+        Do("click WinMenuButton", "click LevelSelectButton", "click 4-01", "throw 2 0", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "wait 2");
+        Assert.Contains(ProgressionBranch.Final, GM.playerData.unlockedBranches);
+        // The menu comes back on the level map, where Final's first level opens.
+        Do("click WinMenuButton", "click 5-10", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "wait 1", "click NextLevelButton");
         Assert.Equal("Outro", Find<VideoPlayer>().clip.name);
-        Do("wait 1");
+        Do("wait 3");
         Assert.Equal("Menu", Scene);
     }
 
@@ -364,7 +388,8 @@ public class JobTests
         Do("click StillThereContinueButton");
         Assert.False(Obj("StillTherePanel").activeSelf);
         Assert.Equal(PlayerController.PlayerStates.Alive, Player.state);
-        Do("wait 32", "click StillThereMenuButton");
+        // From 10 the countdown reaches 0 and goes back to the menu.
+        Do("wait 32", "wait 11");
         Assert.Equal("Menu", Scene);
     }
 
@@ -395,12 +420,12 @@ public class JobTests
     public void Job18_VibrationFollowsItsOptionAndSoundsAndAnalyticsAreRecorded()
     {
         Boot();
-        Do("click SkipYesButton", "click OptionsButton", "set VibrationToggle false", "click OptionsBackButton", "click LevelSelectButton", "click 5-10");
+        Do("click SkipYesButton", "click OptionsButton", "set VibrationToggle false", "click OptionsBackButton", "click LevelSelectButton", "click 4-01");
         Do("swipe up");
         Assert.Empty(AndroidJavaObject.vibrations);
-        Do("swipe right", "swipe right", "swipe right", "swipe right", "swipe right");
+        Do("throw 2 0", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right");
         KeyValuePair<string, Dictionary<string, object>> complete = AnalyticsEvent.sent.Single(e => e.Key == "Level complete");
-        Assert.Equal("5-10", complete.Value["level_name"]);
+        Assert.Equal("4-01", complete.Value["level_name"]);
         Do("wait 1");
         Assert.Equal("WinFanfare", GM.sfxSource.lastPlayedClip.name);
 

@@ -33,6 +33,17 @@ static class Play
         Assert.Equal(name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
+    /// <summary>
+    /// From the title screen, the skip offer declined: wins 0-01 (after its move tutorial) and
+    /// 0-02, and goes on to the split level 0-15.
+    /// </summary>
+    public static void PlayToTheSplitLevel()
+    {
+        Do("click StartButton", "wait 2", "swipe right", "click MoveTutorialContinue", "swipe right", "swipe right", "swipe right", "wait 2", "click NextLevelButton",
+            "swipe down", "swipe right", "swipe right", "swipe right", "swipe right", "swipe up", "wait 2", "click NextLevelButton");
+        Assert.Equal("0-15", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
     public static GameManager GM => GameManager.instance;
     public static PlayerController Player => GM.player;
 

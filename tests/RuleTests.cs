@@ -194,48 +194,19 @@ public class UnlockRuleTests
     static readonly string[] WinSplit = { "swipe right", "swipe right", "swipe right", "swipe right", "wait 2" };
 
     [Fact]
-    public void WinningADefaultLevelUnlocksTheNextAndMakesItTheResumePoint()
-    {
-        Boot();
-        Do("click SkipNoButton", "click LevelSelectButton", "click 0-02");
-        Assert.Equal(LevelUnlockState.Locked, GM.playerData.GetLevelData("0-15").unlockState);
-        Assert.Equal("0-01", GM.playerData.lastPlayedLevel);
-        Do("swipe down", "swipe right", "swipe right", "swipe right", "swipe right", "swipe up", "wait 2");
-        Assert.Equal(LevelUnlockState.Finished, GM.playerData.GetLevelData("0-02").unlockState);
-        Assert.Equal(LevelUnlockState.Unlocked, GM.playerData.GetLevelData("0-15").unlockState);
-        Assert.Equal("0-15", GM.playerData.lastPlayedLevel);
-    }
-
-    [Fact]
     public void WinningTheSplitLevelAddsTheFourBranchesOnce()
     {
         Boot();
-        Do("click SkipNoButton", "click LevelSelectButton", "click 0-15");
+        Do("click SkipNoButton");
+        PlayToTheSplitLevel();
         Do(WinSplit);
         ProgressionBranch[] expected = { ProgressionBranch.Default, ProgressionBranch.Enemies, ProgressionBranch.Portals, ProgressionBranch.SpawnPointSwitch, ProgressionBranch.DefaultHard };
         Assert.Equal(expected, GM.playerData.unlockedBranches);
 
-        Do("click WinMenuButton", "click LevelSelectButton", "click 0-15");
+        Do("click WinMenuButton", "click 0-15");
         Assert.Equal("0-15", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Do(WinSplit);
         Assert.Equal(expected, GM.playerData.unlockedBranches);
-    }
-
-    [Fact]
-    public void FinalIsUnlockedWhenTheFinishedLevelsReachTheUniteCount()
-    {
-        // The skip finishes the three Default levels; the example's menu sets the count to 5.
-        Level("1-01");
-        Assert.Equal(5, GM.numberOfLevelsForUnite);
-        Do("swipe down", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "swipe up", "wait 2");
-        Assert.Equal(4, GM.playerData.numberOfFinishedLevels);
-        Assert.DoesNotContain(ProgressionBranch.Final, GM.playerData.unlockedBranches);
-
-        Do("click WinMenuButton", "click LevelSelectButton", "click 4-01");
-        // 4-01 (#S.b.BG#): the companion thrown onto switch b holds wall B open.
-        Do("throw 2 0", "swipe right", "swipe right", "swipe right", "swipe right", "swipe right", "wait 2");
-        Assert.Equal(5, GM.playerData.numberOfFinishedLevels);
-        Assert.Contains(ProgressionBranch.Final, GM.playerData.unlockedBranches);
     }
 }
 
