@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
@@ -14,7 +13,6 @@ using static Play;
 /// </summary>
 public class JobTests
 {
-    static string Scene => SceneManager.GetActiveScene().name;
     static LevelUnlockState State(string level) => GM.playerData.GetLevelData(level).unlockState;
     static bool Active(string name) => Obj(name).activeInHierarchy;
 

@@ -30,7 +30,7 @@ static class Play
     {
         Boot();
         Do("click SkipYesButton", "click LevelSelectButton", "click " + name);
-        Assert.Equal(name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(name, Scene);
     }
 
     /// <summary>
@@ -41,9 +41,10 @@ static class Play
     {
         Do("click StartButton", "wait 2", "swipe right", "click MoveTutorialContinue", "swipe right", "swipe right", "swipe right", "wait 2", "click NextLevelButton",
             "swipe down", "swipe right", "swipe right", "swipe right", "swipe right", "swipe up", "wait 2", "click NextLevelButton");
-        Assert.Equal("0-15", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("0-15", Scene);
     }
 
+    public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
     public static GameManager GM => GameManager.instance;
     public static PlayerController Player => GM.player;
 

@@ -204,7 +204,7 @@ public class UnlockRuleTests
         Assert.Equal(expected, GM.playerData.unlockedBranches);
 
         Do("click WinMenuButton", "click 0-15");
-        Assert.Equal("0-15", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("0-15", Scene);
         Do(WinSplit);
         Assert.Equal(expected, GM.playerData.unlockedBranches);
     }
