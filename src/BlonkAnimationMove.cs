@@ -549,6 +549,9 @@ partial class BlonkAnimation
         Vector2 secondBone2CurrentPos = secondBone2ToMove.localPosition;
         Vector2 mouthCurrentPos = mouth.localPosition;
         Vector2 eyeCurrentPos = eye.localPosition;
+        Vector2 eyeCurrentScale = eye.localScale;
+        Vector2 mouthCurrentScale = mouth.localScale;
+        Vector2 leftOverBoneCurrentScale = leftOverBone.localScale;
 
         Vector2 targetScaleForMovementBones = Vector2.zero;
         for (int i = 0; i < steps2; i++)
@@ -566,9 +569,9 @@ partial class BlonkAnimation
             // pose set or respawn keyframe has to.
             root_bones.localScale = Vector2.Lerp(Vector2.one, endScaleForMovementBonesPart2, moveCurveGraphValue);
 
-            eye.localScale = Vector2.Lerp(endScaleForMovementBonesPart1, endScaleForMovementBonesPart2, moveCurveGraphValue);
-            mouth.localScale = Vector2.Lerp(endScaleForMovementBonesPart1, endScaleForMovementBonesPart2, moveCurveGraphValue);
-            leftOverBone.localScale = Vector2.Lerp(endScaleForMovementBonesPart1, endScaleForMovementBonesPart2, moveCurveGraphValue);
+            eye.localScale = Vector2.Lerp(eyeCurrentScale, endScaleForMovementBonesPart2, moveCurveGraphValue);
+            mouth.localScale = Vector2.Lerp(mouthCurrentScale, endScaleForMovementBonesPart2, moveCurveGraphValue);
+            leftOverBone.localScale = Vector2.Lerp(leftOverBoneCurrentScale, endScaleForMovementBonesPart2, moveCurveGraphValue);
             yield return waitForFixedUpdate;
         }
         moveRoutine = null;

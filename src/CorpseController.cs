@@ -57,8 +57,9 @@ public class CorpseController : MonoBehaviour
         the_renderer = GetComponent<SpriteRenderer>();
 
         destroyFlag = false;
-        // activeCorpses is only created in Spawn; a scene-placed corpse initialising before any
-        // Spawn call finds it null here.
+        // activeCorpses is created by the GameManager's first init, which runs in its Awake and so
+        // before a scene-placed corpse's first LateUpdate, and again on each level load and in
+        // Spawn.
         activeCorpses.Add(this);
         // NextCorpseUID is incremented by Spawn after Init, so the uid taken here is the value
         // before that increment.

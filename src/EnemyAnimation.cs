@@ -219,7 +219,7 @@ public class EnemyAnimation : MonoBehaviour
 
         Vector2 trgScale = new Vector2(1.5f, 1.5f);
 
-        for (int i = 0; i < halfSteps / 2; i++)
+        for (int i = 0; i < halfSteps; i++)
         {
             progress = AnimationsHelper.Remap(i, 0, halfSteps - 1, 0, 1);
 
@@ -241,7 +241,7 @@ public class EnemyAnimation : MonoBehaviour
         Vector2 eyeTrgPos = eyeDefaultPos + (dir * eyeMoveMagnitude);
         Vector2 eyeCenterTrgPos = eyeCenterDefaultPos + (dir * eyeCenterMoveMagnitude);
 
-        for (int i = 0; i < halfSteps / 2; i++)
+        for (int i = 0; i < halfSteps; i++)
         {
             progress = AnimationsHelper.Remap(i, 0, halfSteps - 1, 0, 1);
             progress = moveAnimationCurve_part2.Evaluate(progress);
@@ -267,8 +267,7 @@ public class EnemyAnimation : MonoBehaviour
             yield return waitForFixedUpdate;
         }
 
-        // The scale is forced back to exactly one because the lerp loop may end before progress
-        // reaches 1.
+        // The scale is forced back to exactly one, whatever the curve gave on the last step.
         rootBone.localScale = Vector2.one;
 
         // Completion is announced before previousMoveDirection and moveCR are updated. Listeners
@@ -464,7 +463,7 @@ public class EnemyAnimation : MonoBehaviour
         Vector3 mouthMiddleDefaultPos = mouth_middle.localPosition;
         Vector2 trgPosMouthMiddle = mouthMiddleDefaultPos + new Vector3(0, 0.14f);
 
-        for (int i = 0; i < halfSteps / 2; i++)
+        for (int i = 0; i < halfSteps; i++)
         {
             progress = AnimationsHelper.Remap(i, 0, halfSteps - 1, 0, 1);
             progress = blockWallAnimationCurve.Evaluate(progress);
@@ -479,11 +478,11 @@ public class EnemyAnimation : MonoBehaviour
             yield return waitForFixedUpdate;
         }
 
-        // The root snaps to full puff scale between the grow and shrink halves, so the shrink
+        // The root is set to full puff scale between the grow and shrink halves, so the shrink
         // always starts from 2x.
         rootBone.localScale = trgScaleRoot;
 
-        for (int i = 0; i < halfSteps / 2; i++)
+        for (int i = 0; i < halfSteps; i++)
         {
             progress = AnimationsHelper.Remap(i, 0, halfSteps - 1, 0, 1);
             progress = blockWallAnimationCurve.Evaluate(progress);

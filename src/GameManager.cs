@@ -321,7 +321,7 @@ public class GameManager : MonoBehaviour
                 BinaryReader reader = new BinaryReader(fileStream);
                 _playerData = PlayerData.Deserialize(reader);
             }
-            catch (IOException e)
+            catch (System.Exception e)
             {
                 _playerData = new PlayerData();
                 _playerData.unlockedBranches.Add(ProgressionBranch.Default);
@@ -1040,7 +1040,7 @@ public class GameManager : MonoBehaviour
 
                 if (currentLevelData.progressionBranchID < levelProgression[currentLevelData.progressionBranch].Count - 1)
                 {
-                    LoadScene(levelProgression[currentLevelData.progressionBranch][currentLevelData.progressionBranchID + 1].name);
+                    LoadScene(levelProgression[currentLevelData.progressionBranch][currentLevelData.progressionBranchID + 1].name, false, true);
 
                 }
                 else

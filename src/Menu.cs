@@ -66,14 +66,13 @@ public class Menu : MonoBehaviour
         markWallsToggle.isOn = SwitchObject.SYMBOLS_ENABLED;
 
         // Subscribed in Awake so events raised while the scene loads are not missed; OnDestroy
-        // removes both handlers.
+        // removes these handlers and the listener below.
         GameManager.EnteredMainMenuWithUnlockedProgressionBranches += GameManager_EnteredMainMenuWithUnlockedProgressionBranches;
         GameManager.MainMenuLoaded += GameManager_MainMenuLoaded;
 
         //when the menu is made from a main menu on transition it must open the main menu
         ShowTitleScreen();
 
-        // This listener is never removed in OnDestroy.
         MessageHub.StartListening(MessageType.MainMenuLevelNodesPlaced, OnLevelNodesPlaced);
     }
 
@@ -116,6 +115,7 @@ public class Menu : MonoBehaviour
     {
         GameManager.EnteredMainMenuWithUnlockedProgressionBranches -= GameManager_EnteredMainMenuWithUnlockedProgressionBranches;
         GameManager.MainMenuLoaded -= GameManager_MainMenuLoaded;
+        MessageHub.StopListening(MessageType.MainMenuLevelNodesPlaced, OnLevelNodesPlaced);
     }
 
     /// <summary>

@@ -149,12 +149,14 @@ public class PortalController : TileUpdater
     {
         var s = (SpawnPointController)obj.data;
 
-        // Only an unused portal moves the landed companion; the flag is cleared either way, so the
-        // next landing is handled again.
+        // Only an unused portal moves the landed companion, and it marks the partner so the
+        // partner does not send it back; the flag is cleared either way, so the next landing is
+        // handled again.
         if (s.tilePosition == tilemapPosition && !used)
         {
             s.tilePosition = targetPortal.tilemapPosition;
             s.transform.position = GameManager.instance.tilemap.CellToWorld(s.tilePosition);
+            targetPortal.Use();
         }
         used = false;
     }

@@ -162,6 +162,10 @@ public class SpawnPointController : MonoBehaviour
             MessageHub.StopListening(MessageType.CorpseVanished, OnCorpseVanished);
             MessageHub.StopListening(MessageType.WallActivated, OnWallActivated);
             MessageHub.StopListening(MessageType.SpawnPointThrowCancelled, OnSpawnPointThrowCancelled);
+            MessageHub.StopListening(MessageType.LevelReinitialized, OnLevelReinitialized);
+            MessageHub.StopListening(MessageType.SpawnPointStartedInPlayerLocation, OnStartAtPlayerLocation);
+            MessageHub.StopListening(MessageType.SpawnPointStartedInNonPlayerLocation, OnStartAtNonPlayerLocation);
+            MessageHub.StopListening(MessageType.LevelBeingReset, OnLevelBeingReset);
         }
         catch (MessagingException)
         {
@@ -237,7 +241,7 @@ public class SpawnPointController : MonoBehaviour
             tilesToFly = i;
         }
 
-        currentTargetPosition = portalLandTileWorldPos + tileDir * Mathf.Round(tilesToFly);
+        currentTargetPosition = portalLandTileWorldPos + new Vector3(tileDir.x * tileSize.x, tileDir.y * tileSize.y, tileDir.z * tileSize.z) * Mathf.Round(tilesToFly);
         currentTargetedTilePosition = GameManager.instance.tilemap.WorldToCell(currentTargetPosition);
         transform.position = portalLandTileWorldPos;
 

@@ -20,9 +20,9 @@ public static class Utility
 
         for (int i = 0; i < steps; i++)
         {
-            // Runs from 0 to 1 across the steps, so the last step sets targetVolume exactly. If
-            // there is only one step, steps - 1 is 0 and the divide gives NaN.
-            progress = Remap(i, 0, steps - 1, 0, 1);
+            // Runs from 0 to 1 across the steps, so the last step sets targetVolume exactly; a
+            // single step sets it at once.
+            progress = steps > 1 ? Remap(i, 0, steps - 1, 0, 1) : 1;
             source.volume = Mathf.Lerp(startingValue, targetVolume, progress);
             yield return new WaitForFixedUpdate();
         }
@@ -39,7 +39,7 @@ public static class Utility
         float smoothness = 0.01f;
         float progress = 0f;
         // Each 0.01 s wait adds 0.01 / duration of progress. The loop stops before progress
-        // reaches 1, so the pitch may end just short of the target.
+        // reaches 1, so the target is set once it has ended.
         float increment = smoothness / duration;
 
         while (progress < 1f)
@@ -48,6 +48,7 @@ public static class Utility
             progress += increment;
             yield return new WaitForSeconds(smoothness);
         }
+        source.pitch = targetPitch;
     }
 
     public static float Remap(float value, float from1, float to1, float from2, float to2)

@@ -6,9 +6,10 @@ using UnityEngine;
 public class VibrationController
 {
     /// <summary>
-    /// Resolved once when the type is first used; this needs an Android Java runtime.
+    /// Resolved once when the type is first used; this needs an Android Java runtime, so on any
+    /// other platform there is no vibrator and vibrations do nothing.
     /// </summary>
-    private static readonly AndroidJavaObject vibrator = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity").Call<AndroidJavaObject>("getSystemService", "vibrator");
+    private static readonly AndroidJavaObject vibrator = Application.platform == RuntimePlatform.Android ? new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity").Call<AndroidJavaObject>("getSystemService", "vibrator") : null;
 
     static VibrationController()
     {
@@ -27,6 +28,6 @@ public class VibrationController
     public void TriggerVibration(long duration)
     {
         // Vibrates for duration milliseconds.
-        vibrator.Call("vibrate", duration);
+        vibrator?.Call("vibrate", duration);
     }
 }

@@ -72,6 +72,12 @@ public class JobTests
         Boot(dir);
         Assert.Equal(LevelUnlockState.Locked, State("1-01"));
         Assert.Equal(new[] { ProgressionBranch.Default }, GM.playerData.unlockedBranches);
+
+        // A save garbled inside a string's length fails with a FormatException, not an IOException.
+        File.WriteAllBytes(Path.Combine(dir, "blonksavegame.bin"), Enumerable.Repeat((byte)0xFF, 64).ToArray());
+        Boot(dir);
+        Assert.Equal(LevelUnlockState.Locked, State("1-01"));
+        Assert.True(Active("SkipDemoPanel"));
     }
 
     [Fact]
@@ -309,8 +315,12 @@ public class JobTests
     {
         Level("2-01");
         EnemyController enemy = Assert.Single(EnemyController.activeEnemies);
+        List<Vector3> slide = new List<Vector3>();
+        MessageHub.StartListening(MessageType.LerpEnemyPosition, m => slide.Add(((EnemyAnimation)m.data).moveTargetPosition), true);
         Do("swipe right", "swipe right", "swipe down");
         Assert.Equal(Cell(5, 2), enemy.currentTilePosition);
+        // The slide reaches the new tile before the move is reported complete.
+        Assert.True(Vector3.Distance(new Vector3(5, 2, 0), slide.Last()) < 0.01f);
         List<MessageType> seen = Record(MessageType.LevelFailed);
         // The enemy turns at the wall and steps onto the player.
         Do("swipe right");

@@ -111,8 +111,12 @@ namespace UnityEngine
         /// <summary>The save folder; the host sets it.</summary>
         public static string persistentDataPath { get => dataPath; set => dataPath = value; }
         public static bool isEditor => false;
+        /// <summary>The stand-in plays a phone.</summary>
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static string version => "1.0";
     }
+
+    public enum RuntimePlatform { Android }
 
     /// <summary>Log lines go to stderr, one line each.</summary>
     public static class Debug
