@@ -189,6 +189,8 @@ public class SpawnPointController : MonoBehaviour
 
         var tileSize = GameManager.instance.tilemap.cellSize;
         var tileDir = new Vector3(Mathf.Abs(tileDiff.x) > 0 ? Mathf.Sign(tileDiff.x) : 0, Mathf.Abs(tileDiff.y) > 0 ? Mathf.Sign(tileDiff.y) : 0, Mathf.Abs(tileDiff.z) > 0 ? Mathf.Sign(tileDiff.z) : 0);
+        // One tile in the flight direction, scaled by the cell size.
+        var tileStep = new Vector3(tileDir.x * tileSize.x, tileDir.y * tileSize.y, tileDir.z * tileSize.z);
 
         // Tiles already flown use the chessboard distance, counting a diagonal step as one tile;
         // for example, an origin at (0,0) and a portal at (3,2) give 3.
@@ -205,7 +207,7 @@ public class SpawnPointController : MonoBehaviour
         var tilesToFly = 0;
         for (int i = 0; i < remainingDist; i++)
         {
-            var explorationPos = portalLandTileWorldPos + new Vector3(tileDir.x * tileSize.x, tileDir.y * tileSize.y, tileDir.z * tileSize.z) * Mathf.Round(i);
+            var explorationPos = portalLandTileWorldPos + tileStep * Mathf.Round(i);
             var tpos = GameManager.instance.tilemap.WorldToCell(explorationPos);
             var isDiagonal = false;
 
@@ -241,7 +243,7 @@ public class SpawnPointController : MonoBehaviour
             tilesToFly = i;
         }
 
-        currentTargetPosition = portalLandTileWorldPos + new Vector3(tileDir.x * tileSize.x, tileDir.y * tileSize.y, tileDir.z * tileSize.z) * Mathf.Round(tilesToFly);
+        currentTargetPosition = portalLandTileWorldPos + tileStep * Mathf.Round(tilesToFly);
         currentTargetedTilePosition = GameManager.instance.tilemap.WorldToCell(currentTargetPosition);
         transform.position = portalLandTileWorldPos;
 
