@@ -52,7 +52,7 @@ public partial class BlonkAnimation : MonoBehaviour
     [SerializeField] AnimationCurve moveCurvePart1;
     [SerializeField] AnimationCurve moveCurvePart2;
     float moveCurveGraphValue;
-    int moveHorizontallyAnimSteps;
+    int moveAnimSteps;
 
     //Shake After Move
     [SerializeField, Space, Header("Shake After Move")] bool shakeAfterMove;
@@ -200,7 +200,7 @@ public partial class BlonkAnimation : MonoBehaviour
     private Vector2 rightBoneDefaultPos;
     private Vector2 mouthDefaultPos;
     private Vector2 mouthTopDefaultPos;
-    private Vector2 mouthDownDefaultPos;
+    private Vector2 mouthBottomDefaultPos;
     private Vector2 mouthLeftDefaultPos;
     private Vector2 mouthRightDefaultPos;
     private Vector2 eyeCenterDefaultPos;
@@ -365,11 +365,11 @@ public partial class BlonkAnimation : MonoBehaviour
 
         // The wall direction is target minus origin; WalkIntoWall looks it up in moveDirections,
         // so it has to be an exact unit axis vector.
-        PlayerMoveData joo = (PlayerMoveData)obj.data;
-        Vector3 dir3 = joo.targetPos - joo.ogPos;
+        PlayerMoveData moveData = (PlayerMoveData)obj.data;
+        Vector3 wallDirection = moveData.targetPos - moveData.ogPos;
         if (walkIntoWallCR == null)
         {
-            walkIntoWallCR = StartCoroutine(WalkIntoWall(dir3));
+            walkIntoWallCR = StartCoroutine(WalkIntoWall(wallDirection));
         }
 
     }
@@ -464,7 +464,7 @@ public partial class BlonkAnimation : MonoBehaviour
         rightBoneDefaultPos = right.localPosition;
         mouthDefaultPos = mouth.localPosition;
         mouthTopDefaultPos = mouth_top.localPosition;
-        mouthDownDefaultPos = mouth_bottom.localPosition;
+        mouthBottomDefaultPos = mouth_bottom.localPosition;
         mouthLeftDefaultPos = mouth_left.localPosition;
         mouthRightDefaultPos = mouth_right.localPosition;
 
@@ -489,7 +489,7 @@ public partial class BlonkAnimation : MonoBehaviour
     void ResetMouthToDefault()
     {
         mouth_top.localPosition = mouthTopDefaultPos;
-        mouth_bottom.localPosition = mouthDownDefaultPos;
+        mouth_bottom.localPosition = mouthBottomDefaultPos;
         mouth_right.localPosition = mouthRightDefaultPos;
         mouth_left.localPosition = mouthLeftDefaultPos;
 

@@ -187,9 +187,9 @@ partial class BlonkAnimation
         float closeY = posClosed.y;
         float currentY = posCurrent.y;
         // If the open and closed positions were equal, the division below would be by zero.
-        float legth = openY > closeY ? openY - closeY : closeY - openY;
+        float length = openY > closeY ? openY - closeY : closeY - openY;
         float currentDiff = closeY > openY ? currentY - openY : openY - currentY;
-        float currentPosInLegthx1 = currentDiff / legth;
+        float currentPosInLegthx1 = currentDiff / length;
         return currentPosInLegthx1;
     }
 }

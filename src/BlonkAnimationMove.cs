@@ -162,7 +162,7 @@ partial class BlonkAnimation
 
         // For example a moveDuration of 0.2 at 0.02 s per fixed step gives 10 steps, split by a
         // 0.5 fraction into 5 + 5. Rounding both halves can add or lose a step.
-        moveHorizontallyAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
+        moveAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
 
         if (randomizefirstMovementPart_normalizedDuration)
         {
@@ -170,8 +170,8 @@ partial class BlonkAnimation
             // value is written back to the field.
             firstMovementPart_normalizedDuration = UnityEngine.Random.Range(.3f, .7f);
         }
-        int steps1 = Mathf.RoundToInt((moveHorizontallyAnimSteps * firstMovementPart_normalizedDuration));
-        int steps2 = Mathf.RoundToInt((moveHorizontallyAnimSteps * (1 - firstMovementPart_normalizedDuration)));
+        int steps1 = Mathf.RoundToInt((moveAnimSteps * firstMovementPart_normalizedDuration));
+        int steps2 = Mathf.RoundToInt((moveAnimSteps * (1 - firstMovementPart_normalizedDuration)));
 
         eyeCenter.localPosition = eyeCenterDefaultPos + (moveDirections[(int)dir] * EYECENTER_DIRVECTOR_LENGTH);
         float progress = 0;
@@ -325,14 +325,14 @@ partial class BlonkAnimation
         // in phase two.
         Vector2 rootBoneTargetScale = new(1.25f, 1.25f);
 
-        moveHorizontallyAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
+        moveAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
 
         if (randomizefirstMovementPart_normalizedDuration)
         {
             firstMovementPart_normalizedDuration = UnityEngine.Random.Range(.3f, .7f);
         }
-        int steps1 = Mathf.RoundToInt((moveHorizontallyAnimSteps * firstMovementPart_normalizedDuration));
-        int steps2 = Mathf.RoundToInt((moveHorizontallyAnimSteps * (1 - firstMovementPart_normalizedDuration)));
+        int steps1 = Mathf.RoundToInt((moveAnimSteps * firstMovementPart_normalizedDuration));
+        int steps2 = Mathf.RoundToInt((moveAnimSteps * (1 - firstMovementPart_normalizedDuration)));
 
         eyeCenter.localPosition = eyeCenterDefaultPos + (moveDirections[(int)dir] * EYECENTER_DIRVECTOR_LENGTH);
         float progress = 0;
@@ -497,14 +497,14 @@ partial class BlonkAnimation
         Vector2 mouthTargetPos = (Vector2)mouth.localPosition + (finalTargetDir * mouthMoveModifier);
         Vector2 eyeTargetPos = (Vector2)eye.localPosition + (finalTargetDir * eyeMoveModifier);
 
-        moveHorizontallyAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
+        moveAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
 
         if (randomizefirstMovementPart_normalizedDuration)
         {
             firstMovementPart_normalizedDuration = UnityEngine.Random.Range(.3f, .7f);
         }
-        int steps1 = Mathf.RoundToInt((moveHorizontallyAnimSteps * firstMovementPart_normalizedDuration));
-        int steps2 = Mathf.RoundToInt((moveHorizontallyAnimSteps * (1 - firstMovementPart_normalizedDuration)));
+        int steps1 = Mathf.RoundToInt((moveAnimSteps * firstMovementPart_normalizedDuration));
+        int steps2 = Mathf.RoundToInt((moveAnimSteps * (1 - firstMovementPart_normalizedDuration)));
 
         eyeCenter.localPosition = eyeCenterDefaultPos + (moveDirections[(int)dir] * EYECENTER_DIRVECTOR_LENGTH);
         float progress = 0;
@@ -672,14 +672,14 @@ partial class BlonkAnimation
         Vector2 mouthTargetPos = (Vector2)mouth.localPosition + (finalTargetDir * mouthMoveModifier);
         Vector2 eyeTargetPos = (Vector2)eye.localPosition + (finalTargetDir * eyeMoveModifier);
 
-        moveHorizontallyAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
+        moveAnimSteps = Mathf.Abs(Mathf.RoundToInt(moveDuration / Time.fixedDeltaTime));
 
         if (randomizefirstMovementPart_normalizedDuration)
         {
             firstMovementPart_normalizedDuration = UnityEngine.Random.Range(.3f, .7f);
         }
-        int steps1 = Mathf.RoundToInt((moveHorizontallyAnimSteps * firstMovementPart_normalizedDuration));
-        int steps2 = Mathf.RoundToInt((moveHorizontallyAnimSteps * (1 - firstMovementPart_normalizedDuration)));
+        int steps1 = Mathf.RoundToInt((moveAnimSteps * firstMovementPart_normalizedDuration));
+        int steps2 = Mathf.RoundToInt((moveAnimSteps * (1 - firstMovementPart_normalizedDuration)));
 
         eyeCenter.localPosition = eyeCenterDefaultPos + (moveDirections[(int)dir] * EYECENTER_DIRVECTOR_LENGTH);
         float progress = 0;
@@ -697,7 +697,7 @@ partial class BlonkAnimation
             // toward on its own.
             mouth.localPosition = Vector2.Lerp(mouthDefaultPos, (Vector2)mouthExpression_Scared.root.position + mouthTargetPos, progress);
             mouth_top.localPosition = Vector2.Lerp(mouthTopDefaultPos, mouthExpression_Scared.top.position, progress);
-            mouth_bottom.localPosition = Vector2.Lerp(mouthDownDefaultPos, mouthExpression_Scared.bottom.position, progress);
+            mouth_bottom.localPosition = Vector2.Lerp(mouthBottomDefaultPos, mouthExpression_Scared.bottom.position, progress);
             mouth_left.localPosition = Vector2.Lerp(mouthLeftDefaultPos, mouthExpression_Scared.left.position, progress);
             mouth_right.localPosition = Vector2.Lerp(mouthRightDefaultPos, mouthExpression_Scared.right.position, progress);
             mouth.localScale = Vector2.Lerp(Vector2.one, (Vector2)mouthExpression_Scared.root.scale, progress);

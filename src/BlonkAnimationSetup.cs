@@ -8,7 +8,7 @@ partial class BlonkAnimation : MonoBehaviour
     /// </summary>
     private void SetNumberOfAnimationSteps()
     {
-        moveHorizontallyAnimSteps = Mathf.Abs((int)(moveDuration / Time.fixedDeltaTime));
+        moveAnimSteps = Mathf.Abs((int)(moveDuration / Time.fixedDeltaTime));
         openCloseMouthAnimSteps = Mathf.Abs((int)(openMouthDuration / Time.fixedDeltaTime));
         throwAnimSteps = Mathf.Abs((int)(throwDuration / Time.fixedDeltaTime));
         respawnAnimSteps = Mathf.Abs((int)(respawnDuration / Time.fixedDeltaTime));

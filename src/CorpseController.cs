@@ -46,7 +46,7 @@ public class CorpseController : MonoBehaviour
     {
         MessageHub.StartListening(MessageType.PlayerMoved, OnPlayerMoved, MethodPriority.Filter);
         MessageHub.StartListening(MessageType.EnemyMoved, OnEnemyMoved, MethodPriority.Filter);
-        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelFailed);
+        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelBeingReset);
         MessageHub.StartListening(MessageType.PlayerDiedByWalkingIntoLava, OnPlayerDiedByWalkingIntoLava, MethodPriority.Filter);
 
         MessageHub.StartListening(MessageType.PlayerTeleported, OnPlayerTeleported, MethodPriority.Filter);
@@ -92,7 +92,7 @@ public class CorpseController : MonoBehaviour
 
     
 
-    private void OnLevelFailed(Message obj)
+    private void OnLevelBeingReset(Message obj)
     {
         // On a level reset the corpse is removed without the vanish message or the sound.
         RemoveCorpse(false);

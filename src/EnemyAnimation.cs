@@ -291,7 +291,7 @@ public class EnemyAnimation : MonoBehaviour
         int stepsMove = Mathf.RoundToInt(moveAndEatSqushyAnimationDuration / Time.fixedDeltaTime);
         int stepsOpenMouth = Mathf.RoundToInt(moveAndEatSqushyAnimationDuration * 0.5f / Time.fixedDeltaTime);
         int stepsPause = Mathf.RoundToInt(moveAndEatSqushyAnimationDuration * 0.5f / Time.fixedDeltaTime);
-        int stepsCLosingMouth = Mathf.RoundToInt(moveAndEatSqushyAnimationDuration * 0.5f / Time.fixedDeltaTime);
+        int stepsClosingMouth = Mathf.RoundToInt(moveAndEatSqushyAnimationDuration * 0.5f / Time.fixedDeltaTime);
         int stepsChewing = Mathf.RoundToInt(chewingAnimationDuration / Time.fixedDeltaTime);
 
         Vector2 rootBoneStartPos = rootBone.transform.localPosition;
@@ -338,9 +338,9 @@ public class EnemyAnimation : MonoBehaviour
         // can proceed while the eating animation continues.
         GameManager.instance.messageHub.BroadcastImmediate(new Message(MessageType.EnemyMoveAnimationComplete, this));
 
-        for (int i = 0; i < stepsCLosingMouth; i++)
+        for (int i = 0; i < stepsClosingMouth; i++)
         {
-            progress = AnimationsHelper.Remap(i, 0, stepsCLosingMouth - 1, 0, 1);
+            progress = AnimationsHelper.Remap(i, 0, stepsClosingMouth - 1, 0, 1);
             progress = moveAndEatSqushynimationCurve_chewing.Evaluate(progress);
 
             mouthOpenSpriteMaskTransform.localScale = Vector2.Lerp(Vector2.one, Vector2.zero, progress);

@@ -13,9 +13,9 @@ class EnemyMoveData
     public EnemyController enemy;
     public Vector3Int ogPos, targetPos;
 
-    public EnemyMoveData(EnemyController _enmy, Vector3Int _og, Vector3Int _trg)
+    public EnemyMoveData(EnemyController _enemy, Vector3Int _og, Vector3Int _trg)
     {
-        enemy = _enmy;
+        enemy = _enemy;
         ogPos = _og;
         targetPos = _trg;
     }
@@ -73,9 +73,9 @@ public class EnemyController : MonoBehaviour
             if (activeEnemies.Count == 0)
                 return false;
 
-            foreach (EnemyController moving in activeEnemies)
+            foreach (EnemyController enemy in activeEnemies)
             {
-                if (moving.state == EnemyStates.Moving)
+                if (enemy.state == EnemyStates.Moving)
                     return true;
             }
             return false;
@@ -119,7 +119,7 @@ public class EnemyController : MonoBehaviour
     void Start()
     {
         MessageHub.StartListening(MessageType.PlayerMoved, OnPlayerMoved);
-        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelFailed);
+        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelBeingReset);
         MessageHub.StartListening(MessageType.LerpEnemyPosition, OnLerpEnemyPosition);
         MessageHub.StartListening(MessageType.EnemyMoveAnimationComplete, OnEnemyMoveAnimationComplete);
         currentWalkDirection = startWalkDirection;
@@ -156,7 +156,7 @@ public class EnemyController : MonoBehaviour
         }
     }
 
-    private void OnLevelFailed(Message obj)
+    private void OnLevelBeingReset(Message obj)
     {
         currentWalkDirection = startWalkDirection;
         currentTilePosition = startingPosition;

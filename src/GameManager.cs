@@ -240,7 +240,7 @@ public class GameManager : MonoBehaviour
         lastLevelPlayed = next.name;
     }
 
-    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // The first menu load only supplies the level order and the menu root. If another scene is
         // active, the menu was loaded additively and is dropped straight away.

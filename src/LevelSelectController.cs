@@ -57,12 +57,12 @@ public partial class LevelSelectController : MonoBehaviour
         nodes = nodes.OrderBy(n => n.transform.position.x).ToArray();
         
         //VergleichsZähler
-        int didNodeBranchDefault = 0;
-        int didNodeBranchEnemies = 0;
-        int didNodeBranchSpawnPointSwitch = 0;
-        int didNodeBranchPortals = 0;
-        int didNodeBranchFinal = 0;
-        int didNodeBranchDefaultHard = 0;
+        int placedInBranchDefault = 0;
+        int placedInBranchEnemies = 0;
+        int placedInBranchSpawnPointSwitch = 0;
+        int placedInBranchPortals = 0;
+        int placedInBranchFinal = 0;
+        int placedInBranchDefaultHard = 0;
         
         //VergleichsVektoren -> bei jedem switch step musst du wissen, ob einfach auf der Seite weitergemacht werden kann oder nicht. 
         Vector3 lastDefaultNode = new Vector3();
@@ -81,7 +81,7 @@ public partial class LevelSelectController : MonoBehaviour
             switch (n.progressionBranch)
             {
                 case ProgressionBranch.Default:
-                    PlaceNode(ref lastDefaultNode, n, ref lastPlacedNode, ref didNodeBranchDefault, Vector3.up);
+                    PlaceNode(ref lastDefaultNode, n, ref lastPlacedNode, ref placedInBranchDefault, Vector3.up);
                     break;
                 default:
                     break;
@@ -126,19 +126,19 @@ public partial class LevelSelectController : MonoBehaviour
             switch (n.progressionBranch)
             {
                 case ProgressionBranch.Enemies:
-                    PlaceNode(ref lastEnemiesNode, n, ref moveStepOffset3, ref didNodeBranchEnemies, Vector3.right);
+                    PlaceNode(ref lastEnemiesNode, n, ref moveStepOffset3, ref placedInBranchEnemies, Vector3.right);
                     break;
                 case ProgressionBranch.Final:
-                    PlaceNode(ref lastFinalNode, n, ref moveStepOffset5, ref didNodeBranchFinal, Vector3.up);
+                    PlaceNode(ref lastFinalNode, n, ref moveStepOffset5, ref placedInBranchFinal, Vector3.up);
                     break;
                 case ProgressionBranch.Portals:
-                    PlaceNode(ref lastPortalsNode, n, ref moveStepOffset4, ref didNodeBranchPortals, Vector3.right);
+                    PlaceNode(ref lastPortalsNode, n, ref moveStepOffset4, ref placedInBranchPortals, Vector3.right);
                     break;
                 case ProgressionBranch.SpawnPointSwitch:
-                    PlaceNode(ref lastSpawnPointSwitchNode, n, ref moveStepOffset2, ref didNodeBranchSpawnPointSwitch, Vector3.right);
+                    PlaceNode(ref lastSpawnPointSwitchNode, n, ref moveStepOffset2, ref placedInBranchSpawnPointSwitch, Vector3.right);
                     break;
                 case ProgressionBranch.DefaultHard:
-                    PlaceNode(ref lastDefaultHardNode, n, ref moveStepOffset1, ref didNodeBranchDefaultHard, Vector3.right);
+                    PlaceNode(ref lastDefaultHardNode, n, ref moveStepOffset1, ref placedInBranchDefaultHard, Vector3.right);
                     break;
             }
         }
@@ -309,15 +309,15 @@ public partial class LevelSelectController : MonoBehaviour
                 GameManager.instance.levelProgression.Add(n.progressionBranch,new List<LevelData>());
             }
 
-            LevelData tmp = GameManager.instance.playerData.GetLevelData(n.levelName);
+            LevelData levelData = GameManager.instance.playerData.GetLevelData(n.levelName);
           
-            tmp.SetProgressionBranch(n.progressionBranch);
+            levelData.SetProgressionBranch(n.progressionBranch);
             // The count before Add is the new level's zero-based index, e.g. the third node of a
             // branch gets 2.
-            tmp.SetProgressionBranchID(GameManager.instance.levelProgression[n.progressionBranch].Count());
+            levelData.SetProgressionBranchID(GameManager.instance.levelProgression[n.progressionBranch].Count());
             
             
-            GameManager.instance.levelProgression[n.progressionBranch].Add(tmp);
+            GameManager.instance.levelProgression[n.progressionBranch].Add(levelData);
         }
     }
 

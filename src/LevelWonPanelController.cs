@@ -72,17 +72,17 @@ public class LevelWonPanelController : MonoBehaviour
     /// <summary>
     /// Unticking a toggle keeps the last choice; only ticking changes it.
     /// </summary>
-    private void OnDislikedToggleTriggered(bool arg0)
+    private void OnDislikedToggleTriggered(bool isOn)
     {
-        if (arg0)
+        if (isOn)
         {
             feedbackChoice = PlayerFeedbackChoice.Disliked;
         }
     }
 
-    private void OnLikedToggleTriggered(bool arg0)
+    private void OnLikedToggleTriggered(bool isOn)
     {
-        if (arg0)
+        if (isOn)
         {
             feedbackChoice = PlayerFeedbackChoice.Liked;
         }

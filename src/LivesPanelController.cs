@@ -34,14 +34,14 @@ public class LivesPanelController : MonoBehaviour
     public void FirstInit()
     {
         MessageHub.StartListening(MessageType.PlayerDiedByWalkingIntoLava, OnPlayerDied);
-        MessageHub.StartListening(MessageType.PlayerDiedInLavaAnimationFinished, OnPlayderDieAnimFinished);
+        MessageHub.StartListening(MessageType.PlayerDiedInLavaAnimationFinished, OnPlayerDieAnimFinished);
 
         // LevelBeingReset both redraws the lives and stops running coroutines.
         MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelInitialized);
         MessageHub.StartListening(MessageType.LevelInitialized, OnLevelInitialized);
 
-        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelFailed);
-        MessageHub.StartListening(MessageType.LevelWon, OnLevelFailed);
+        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelResetOrWon);
+        MessageHub.StartListening(MessageType.LevelWon, OnLevelResetOrWon);
         uiCanvas = GetComponentInParent<Canvas>();
         canvasRect = GetComponentInParent<RectTransform>();
         slimeShooter = GetComponent<ShootSlime>();
@@ -49,7 +49,7 @@ public class LivesPanelController : MonoBehaviour
         currentShownLives = new List<GameObject>();
     }
 
-    private void OnLevelFailed(Message obj)
+    private void OnLevelResetOrWon(Message obj)
     {
         StopAllCoroutines();
     }
@@ -70,7 +70,7 @@ public class LivesPanelController : MonoBehaviour
         numberOfLives = lastMoveData.player.lives;
     }
 
-    private void OnPlayderDieAnimFinished(Message obj)
+    private void OnPlayerDieAnimFinished(Message obj)
     {
         // The life bar only shrinks while the spawn point is Idle.
         if (GameManager.instance.theSpawnPoint.state != SpawnPointState.Idle)

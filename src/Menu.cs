@@ -76,11 +76,11 @@ public class Menu : MonoBehaviour
         MessageHub.StartListening(MessageType.MainMenuLevelNodesPlaced, OnLevelNodesPlaced);
     }
 
-    private void GameManager_MainMenuLoaded(string obj)
+    private void GameManager_MainMenuLoaded(string lastLevelName)
     {
         // Returning to the menu with this scene name opens level select instead of the title
         // screen.
-        if(obj == "0-15")
+        if(lastLevelName == "0-15")
         {
             ShowLevelSelect();
         }
@@ -122,15 +122,15 @@ public class Menu : MonoBehaviour
     /// Only Portals and Final have a slime animation; other branches in the list are ignored, and
     /// so is Portals once its animation has played.
     /// </summary>
-    private void GameManager_EnteredMainMenuWithUnlockedProgressionBranches(List<ProgressionBranch> list)
+    private void GameManager_EnteredMainMenuWithUnlockedProgressionBranches(List<ProgressionBranch> unlockedBranches)
     {
 
-        if (list.Contains(ProgressionBranch.Portals) && !GameManager.instance.playerData.levelBranchSplitAnimationPlayed)
+        if (unlockedBranches.Contains(ProgressionBranch.Portals) && !GameManager.instance.playerData.levelBranchSplitAnimationPlayed)
         {
             focusLowerSlime = true;
         }
 
-        if (list.Contains(ProgressionBranch.Final))
+        if (unlockedBranches.Contains(ProgressionBranch.Final))
         {
             focusUpperSlime = true;
         }
@@ -193,8 +193,8 @@ public class Menu : MonoBehaviour
     void ConfirmSkipDemo()
     {
         //complete all main sequence levels
-        List<LevelData> defaultTitles = GameManager.instance.levelProgression[ProgressionBranch.Default];
-        defaultTitles.ForEach(l => { l.SetUnlockState(LevelUnlockState.Finished); });
+        List<LevelData> defaultLevels = GameManager.instance.levelProgression[ProgressionBranch.Default];
+        defaultLevels.ForEach(l => { l.SetUnlockState(LevelUnlockState.Finished); });
 
         PlayerData pData = GameManager.instance.playerData;
         pData.lastPlayedLevel = "1-01";
@@ -244,24 +244,24 @@ public class Menu : MonoBehaviour
         skipDemoPanel.gameObject.SetActive(false);
     }
 
-    private void ZoomChanged(float arg0)
+    private void ZoomChanged(float value)
     {
         // Stored as 5 minus the slider value; slider 5 gives zoomAmount 0.
-        GameManager.instance.playerData.zoomAmount = 5.0f - arg0;
+        GameManager.instance.playerData.zoomAmount = 5.0f - value;
     }
 
-    private void VibrationChanged(bool arg0)
+    private void VibrationChanged(bool isOn)
     {
-        GameManager.instance.playerData.useVibration = arg0;
+        GameManager.instance.playerData.useVibration = isOn;
         // The in-game UI keeps its own copy of the flag, so both must change together.
-        GameManager.instance.ui.useVibration = arg0;
+        GameManager.instance.ui.useVibration = isOn;
     }
 
-    void WallMarkSwitchChanged(bool arg0)
+    void WallMarkSwitchChanged(bool isOn)
     {
-        GameManager.instance.playerData.labelWalls = arg0;
+        GameManager.instance.playerData.labelWalls = isOn;
         // The static flag makes the change show at once; player data keeps it for later sessions.
-        SwitchObject.SYMBOLS_ENABLED = arg0;
+        SwitchObject.SYMBOLS_ENABLED = isOn;
     }
 
     public void ShowOptionsScreen()
@@ -318,11 +318,11 @@ public class Menu : MonoBehaviour
     {
         // Exponential mapping: with min 1 and max 4, a slider value of 0 gives 1, 0.5 gives 2 and
         // 1 gives 4.
-        float normalized = GameManager.instance.minSensitivity *
+        float sensitivity = GameManager.instance.minSensitivity *
             Mathf.Pow(
                 GameManager.instance.maxSensitivity / GameManager.instance.minSensitivity,
                 val);
-        GameManager.instance.playerData.swipeSensitivity = normalized;
+        GameManager.instance.playerData.swipeSensitivity = sensitivity;
     }
 
     public void UpdateSFXVolume(float val)

@@ -131,8 +131,8 @@ public class PortalController : TileUpdater
 
     void OnPlayerMoveAnimationStateUpdated(Message obj)
     {
-        bool b = (bool)obj.data;
-        if (tpPlayerNext && !b)
+        bool playerMoving = (bool)obj.data;
+        if (tpPlayerNext && !playerMoving)
         {
             GameManager.instance.PlaySfx(tpSound);
             GameObject.FindObjectOfType<PlayerController>().Teleport(targetPortal.tilemapPosition);

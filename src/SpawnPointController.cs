@@ -144,9 +144,9 @@ public class SpawnPointController : MonoBehaviour
 
     void OnCorpseVanished(Message obj)
     {
-        var otp = (Vector3Int)obj.data;
+        var corpseTile = (Vector3Int)obj.data;
 
-        if (otp == tilePosition)
+        if (corpseTile == tilePosition)
         {
             waitForCorpseDissolve = true;
             DissolveSpawnPoint(GameManager.instance.tilemap.CellToWorld(tilePosition));
@@ -173,7 +173,7 @@ public class SpawnPointController : MonoBehaviour
         }
     }
 
-    public void UpdateFlight(Vector3Int inputPortalPosition, Vector3Int newOgPosition)
+    public void UpdateFlight(Vector3Int inputPortalPosition, Vector3Int exitPortalPosition)
     {
         if (state != SpawnPointState.Flying)
             throw new System.Exception("Tried to update flight while spawn point is not flying. Not a valid action");
@@ -181,10 +181,10 @@ public class SpawnPointController : MonoBehaviour
         // The flight direction is taken from the remaining path towards the old target, so the
         // companion leaves the partner portal heading the same way it entered.
         var tileDistanceToTraverse = GameManager.instance.tilemap.CellToWorld(currentTargetedTilePosition) - transform.position;
-        var portalLandTileWorldPos = GameManager.instance.tilemap.CellToWorld(newOgPosition);
+        var portalLandTileWorldPos = GameManager.instance.tilemap.CellToWorld(exitPortalPosition);
         var tileDiff = tileDistanceToTraverse.normalized;
 
-        var newTargetTile = currentTargetedTilePosition + GameManager.instance.tilemap.CellToWorld(newOgPosition);
+        var newTargetTile = currentTargetedTilePosition + GameManager.instance.tilemap.CellToWorld(exitPortalPosition);
         var newTargetTilePos = GameManager.instance.tilemap.WorldToCell(newTargetTile);
 
         var tileSize = GameManager.instance.tilemap.cellSize;
@@ -216,8 +216,8 @@ public class SpawnPointController : MonoBehaviour
                 isDiagonal = true;
 
             // diagonal
-            bool xRocker = false;
-            bool yRocker = false;
+            bool xSideBlocked = false;
+            bool ySideBlocked = false;
             if (isDiagonal)
             {
                 var tileXBehindCurrent = tpos - new Vector3Int((int)tileDir.x, 0, 0);
@@ -227,15 +227,15 @@ public class SpawnPointController : MonoBehaviour
                 var tileybase = GameManager.instance.tilemap.GetTile(tileYBehindCurrent);
 
                 if (!GameManager.IsTileWalkable(tileXBehindCurrent))
-                    xRocker = true;
+                    xSideBlocked = true;
 
                 if (!GameManager.IsTileWalkable(tileYBehindCurrent))
-                    yRocker = true;
+                    ySideBlocked = true;
             }
 
             // A diagonal step is stopped only when both side tiles behind it are blocked, so the
             // companion cannot slip between two corner walls.
-            if (!GameManager.IsTileWalkable(tpos) || (xRocker && yRocker))
+            if (!GameManager.IsTileWalkable(tpos) || (xSideBlocked && ySideBlocked))
                 break;
 
             // This records the farthest tile still reachable; the loop stops at the first blocked
@@ -247,7 +247,7 @@ public class SpawnPointController : MonoBehaviour
         currentTargetedTilePosition = GameManager.instance.tilemap.WorldToCell(currentTargetPosition);
         transform.position = portalLandTileWorldPos;
 
-        ogOfFlightPosition = newOgPosition;
+        ogOfFlightPosition = exitPortalPosition;
     }
 
     public void Absorb(Vector3Int plrPos)
@@ -322,10 +322,10 @@ public class SpawnPointController : MonoBehaviour
 
         while (Vector3.Distance(transform.position, currentTargetPosition) > distToSnapToTile)
         {
-            var ood = 1f / Time.deltaTime;
+            var inverseDeltaTime = 1f / Time.deltaTime;
             transform.position += (currentTargetPosition - transform.position).normalized * currFlySpeed * Time.deltaTime;
             // The speed is clamped to between 3 and 9 units per second whatever the frame time.
-            currFlySpeed = Mathf.Clamp(currFlySpeed * (ood / currMaxFlyDistance * ood), minFlySpeed, maxFlySpeed);
+            currFlySpeed = Mathf.Clamp(currFlySpeed * (inverseDeltaTime / currMaxFlyDistance * inverseDeltaTime), minFlySpeed, maxFlySpeed);
 
             // The scale grows from 0 to 1 over the last 3 units before the target; farther away it
             // would be negative.

@@ -26,13 +26,13 @@ public class SpawnPointInfluencableSwitch : SwitchObject
     void OnSpawnPointReachedTile(Message obj)
     {
 
-        var spwn = ((SpawnPointController)obj.data);
+        var spawnPoint = ((SpawnPointController)obj.data);
 
         // Any landing or return elsewhere switches this switch off; landing on it switches it on.
-        if (spwn.tilePosition != tilemapPosition)
+        if (spawnPoint.tilePosition != tilemapPosition)
             ToggleOff();
 
-        if ((hasBeenTriggered == false) && (spwn.tilePosition == tilemapPosition))
+        if ((hasBeenTriggered == false) && (spawnPoint.tilePosition == tilemapPosition))
             ToggleOn();
 
         hasBeenTriggered = false;

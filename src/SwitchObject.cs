@@ -29,14 +29,14 @@ public class SwitchObject : TileUpdater
 
 	protected bool active;
 
-    bool firstToggle;
+    bool hasToggled;
 
 
     void Awake()
     {
         active = false;
         MessageHub.StartListening(MessageType.PlayerObjectLoaded, OnPlayerLoaded);
-        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelReinitialized);
+        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelBeingReset);
         MessageHub.StartListening(MessageType.PlayerRespawned, OnPlayerRespawned);
     }
 
@@ -47,7 +47,7 @@ public class SwitchObject : TileUpdater
             Toggle();
     }
 
-    void OnLevelReinitialized(Message obj)
+    void OnLevelBeingReset(Message obj)
     {
         active = false;
         the_renderer.sprite = switchNotActiveSprite;
@@ -56,7 +56,7 @@ public class SwitchObject : TileUpdater
     void OnPlayerLoaded(Message obj)
     {
         switchID = switchCount;
-        firstToggle = false;
+        hasToggled = false;
         switchCount++;
 
         wallToSprite = new Hashtable();
@@ -102,7 +102,7 @@ public class SwitchObject : TileUpdater
     {
         GameManager.instance.PlaySfx(GameManager.instance.buttondownSound);
 
-        bool blockedByEnemy = false;
+        bool blocked = false;
         // A wall with an enemy or the player on its tile blocks the whole toggle: nothing changes
         // state, and each blocker plays its blocking animation.
         foreach (var wall in wallsToDeactivate)
@@ -111,7 +111,7 @@ public class SwitchObject : TileUpdater
             {
                 if (enemy.currentTilePosition == wall.tilemapPosition) {
                     enemy.enemyAnimation.BlockWall(wall);
-                    blockedByEnemy = true;
+                    blocked = true;
                 }
             }
         }
@@ -120,12 +120,12 @@ public class SwitchObject : TileUpdater
         {
             if (GameManager.instance.playerPosition == wall.tilemapPosition) {
                 GameManager.instance.player.BlonkAnimation.BlockWall(wall);
-                blockedByEnemy = true;
+                blocked = true;
                 break;
             }
         }
 
-        if (blockedByEnemy)
+        if (blocked)
         {
             return;
         }
@@ -139,7 +139,7 @@ public class SwitchObject : TileUpdater
             {
                 // Sprites are set again only on the first toggle; after that the walls keep the
                 // sprites they already have.
-                if (!firstToggle)
+                if (!hasToggled)
                 {
                     wall.SetSprite((Sprite)wallToSprite[wall]);
                 }
@@ -151,7 +151,7 @@ public class SwitchObject : TileUpdater
             the_renderer.sprite = switchNotActiveSprite;
             foreach (WallObject wall in wallsToDeactivate)
             {
-                if (!firstToggle)
+                if (!hasToggled)
                 {
                     wall.SetSprite((Sprite)wallToSprite[wall]);
                 }
@@ -159,8 +159,8 @@ public class SwitchObject : TileUpdater
             }
         }
 
-        if (!firstToggle) {
-            firstToggle = true;
+        if (!hasToggled) {
+            hasToggled = true;
         }
 
         MessageHub.PushQueue(new Message(MessageType.SwitchToggled, this));

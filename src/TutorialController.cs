@@ -20,7 +20,7 @@ public class TutorialController : MonoBehaviour
     {
         // Static events, so this subscription stays in place until it is removed, even after this
         // object is destroyed.
-        TutorialPopupController.TutorialPopupTriggered += TutorialPopupController_tutorialMessageTriggered;
+        TutorialPopupController.TutorialPopupTriggered += TutorialPopupController_TutorialPopupTriggered;
         TutorialPopupController.TutorialHidden += TutorialPopupController_TutorialHidden;
         usedTriggers = new List<TutorialTrigger>();
         controllers = GameManager.instance.ui.GetComponentsInChildren<TutorialPopupController>();
@@ -64,7 +64,7 @@ public class TutorialController : MonoBehaviour
         MessageHub.PushQueue(new Message(MessageType.GameUnpaused, null));
     }
 
-    private void TutorialPopupController_tutorialMessageTriggered(TutorialPopupController obj, Message byMessage)
+    private void TutorialPopupController_TutorialPopupTriggered(TutorialPopupController obj, Message byMessage)
     {
         //if this tutorial has already been shown return
         if (usedTriggers.Contains(obj.trigger)) return; //if this tutorial has already been triggered, don't show it again.

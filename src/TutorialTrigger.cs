@@ -39,11 +39,11 @@ public class TutorialTrigger : ScriptableObject
         {
             // Listening starts again on every Init, so calling Init more than once adds the
             // handler more than once.
-            MessageHub.StartListening(t, TriggerRecieved, true);
+            MessageHub.StartListening(t, TriggerReceived, true);
         }
     }
 
-    private void TriggerRecieved(Message obj)
+    private void TriggerReceived(Message obj)
     {
         Trigger(obj);
     }

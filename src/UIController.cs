@@ -84,9 +84,9 @@ public class UIController : MonoBehaviour
         GameManager.instance.PlaySfx(btnClickSound);
     }
 
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        foreach (GameObject go in arg0.GetRootGameObjects())
+        foreach (GameObject go in scene.GetRootGameObjects())
         {
             foreach (Button button in go.GetComponentsInChildren<Button>())
             {

@@ -52,7 +52,7 @@ public class WallObject : MonoBehaviour
         
         MessageHub.StartListening(MessageType.PlayerObjectLoaded, OnPlayerObjectLoaded);
 
-        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelReinitialized);
+        MessageHub.StartListening(MessageType.LevelBeingReset, OnLevelBeingReset);
 
         The_renderer = GetComponent<SpriteRenderer>();
 
@@ -64,7 +64,7 @@ public class WallObject : MonoBehaviour
         }
     }
 
-    void OnLevelReinitialized(Message obj)
+    void OnLevelBeingReset(Message obj)
     {
         The_renderer.enabled = true;
         // Walls turned off by a switch are shown again and put back in the list on reset, without
