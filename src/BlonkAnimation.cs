@@ -696,8 +696,7 @@ public partial class BlonkAnimation : MonoBehaviour
             progress = passedTime / duration;
             progress = AnimationsHelper.Remap(progress, 0f, 1f, 1f, 0f);
             progress = animationCurve.Evaluate(progress);
-            Vector2 targetPos = AnimationsHelper.GetPointOnCircle(center, radius, angle);
-            boneToMove.localPosition = targetPos;
+            boneToMove.localPosition = AnimationsHelper.GetPointOnCircle(center, radius, angle);
             angle += speed * progress;
             passedTime += Time.fixedDeltaTime;
             yield return waitForFixedUpdate;
@@ -758,7 +757,6 @@ public partial class BlonkAnimation : MonoBehaviour
     IEnumerator LerpEverything(float duration, bool doRotation = true, AnimationCancelCondition animationCancelCondition = AnimationCancelCondition.NONE, params BoneTransformInfo[] boneTransformKeyFrames)
     {
         TransformInfo[][] targetInfo = AnimationsHelper.CreateTargetTransformInfos(boneTransformKeyFrames, allTransforms.Length);
-        int targetInfoIndex = 0;
         // Each keyframe blends from the pose current at its start, so a cancel or an outside
         // change in between carries into the next segment.
         for (int i = 0; i < targetInfo.Length; i++)
@@ -786,8 +784,6 @@ public partial class BlonkAnimation : MonoBehaviour
                 }
                 yield return waitForFixedUpdate;
             }
-            // Incremented but never read.
-            targetInfoIndex++;
         }
     }
 

@@ -189,7 +189,6 @@ partial class BlonkAnimation
         // If the open and closed positions were equal, the division below would be by zero.
         float length = openY > closeY ? openY - closeY : closeY - openY;
         float currentDiff = closeY > openY ? currentY - openY : openY - currentY;
-        float currentPosInLegthx1 = currentDiff / length;
-        return currentPosInLegthx1;
+        return currentDiff / length;
     }
 }

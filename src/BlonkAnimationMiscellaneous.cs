@@ -17,7 +17,7 @@ partial class BlonkAnimation
         float progress = 0;
         for (int i = 0; i < targetPositions.Length; i++)
         {
-            float durationMod = AnimationsHelper.Remap(i, 0f, (float)targetPositions.Length - 1, 1f, 2f);
+            float durationMod = AnimationsHelper.Remap(i, 0f, targetPositions.Length - 1, 1f, 2f);
             durationMod *= durationMod;
             int shakeSteps = Mathf.Abs((int)(shakeAfterMoveBaseDurationPerStep * durationMod / Time.fixedDeltaTime));
             for (int j = 0; j < shakeSteps; j++)
@@ -50,7 +50,6 @@ partial class BlonkAnimation
         Vector2[][] tempResult = new Vector2[numTrgPos + 1][];
         float multiplier = 1;
         float intensity = 1;
-        Vector2 lastDir = dir;
         for (int i = 0; i < numTrgPos; i++)
         {
             // For example 8 steps fade linearly 1.0, 0.87, … 0.1. With numTrgPos 1, Remap divides
@@ -68,7 +67,7 @@ partial class BlonkAnimation
             }
             for (int j = 0; j < targetPositions.Length; j++)
             {
-                targetPositions[j] = (Vector2)bonesToShakeAfterMove[j].localPosition + (lastDir * (shakeAfterMoveIntensity * intensity * multiplier));
+                targetPositions[j] = (Vector2)bonesToShakeAfterMove[j].localPosition + (dir * (shakeAfterMoveIntensity * intensity * multiplier));
             }
             tempResult[i] = targetPositions;
         }

@@ -553,7 +553,6 @@ partial class BlonkAnimation
         Vector2 mouthCurrentScale = mouth.localScale;
         Vector2 leftOverBoneCurrentScale = leftOverBone.localScale;
 
-        Vector2 targetScaleForMovementBones = Vector2.zero;
         for (int i = 0; i < steps2; i++)
         {
             progress = AnimationsHelper.Remap(i, 0, steps2 - 1, 0f, 1f);

@@ -79,9 +79,6 @@ partial class BlonkAnimation
         Vector2 eyeCenterStartScale = eyeCenter.localScale;
         Vector2 mouthStartScale = mouth.localScale;
 
-        Vector2 eyeStartPos = eye.localPosition;
-        Vector2 mouthStartPos = mouth.localPosition;
-
         // The throw direction is flipped in place; the shake then pushes the bones opposite to the
         // aim.
         throwDir = -throwDir.normalized;
@@ -140,7 +137,7 @@ partial class BlonkAnimation
             yield return waitForFixedUpdate;
         }
         throwing = false;
-        // ThrowingCR is never assigned in the shown code, so this clear has no effect; throwing =
+        // ThrowingCR is never assigned, so this clear has no effect; throwing =
         // false is what lets blink and idle resume.
         ThrowingCR = null;
     }

@@ -38,7 +38,7 @@ public class CameraController : MonoBehaviour
         // The saved zoom setting becomes the lower end of the zoom range.
         minZoom = GameManager.instance.playerData.zoomAmount;
         cam = GetComponent<Camera>();
-        cam.cullingMask = (int)GameManager.instance.mainCameraRenderMask;
+        cam.cullingMask = GameManager.instance.mainCameraRenderMask;
         the_animator = GetComponent<Animator>();
         initSize = cam.orthographicSize;
         initPos = transform.position;

@@ -136,8 +136,7 @@ public class CorpseController : MonoBehaviour
 
         if (pushMessage)
         {
-            // A copy of the position is sent so receivers do not share this corpse's field.
-            MessageHub.PushQueue(new Message(MessageType.CorpseVanished, new Vector3Int(tilePosition.x, tilePosition.y, tilePosition.z)));
+            MessageHub.PushQueue(new Message(MessageType.CorpseVanished, tilePosition));
         }
 
         // Only the move listeners are dropped here; the reset and lava listeners stay registered.

@@ -210,7 +210,7 @@ public class EnemyAnimation : MonoBehaviour
         // Step counts come from the fixed timestep because every loop yields one FixedUpdate per
         // step. At 0.5 s and a 0.02 s step this gives 25 steps and 12 half steps.
         int stepsMove = Mathf.RoundToInt(moveAnimationDuration / Time.fixedDeltaTime);
-        int halfSteps = (int)(stepsMove / 2);
+        int halfSteps = stepsMove / 2;
         float progress = 0;
 
         var randomMouthRotation = Random.Range(-25f, 25f);
@@ -452,7 +452,7 @@ public class EnemyAnimation : MonoBehaviour
         wallObject.The_renderer.enabled = true;
 
         int stepsMove = Mathf.RoundToInt(blockWallDuration / Time.fixedDeltaTime);
-        int halfSteps = (int)(stepsMove / 2);
+        int halfSteps = stepsMove / 2;
         float progress = 0;
 
         Vector2 trgScaleRoot = new Vector2(2, 2);

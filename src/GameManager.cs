@@ -508,9 +508,7 @@ public class GameManager : MonoBehaviour
 
         // Replaces placeholder tiles by their name: Ground and Lava become random variants, and
         // Wall becomes the single wall tile. Tiles with other names are left unchanged.
-        TileBase[] tiles = tilemap.GetTilesBlock(tilemap.cellBounds);
 
-        
         animatedLavaTiles = new List<TileAnimationData>();
         for (int y = tilemap.cellBounds.yMin;
         y < tilemap.cellBounds.yMax; y++)
@@ -590,7 +588,7 @@ public class GameManager : MonoBehaviour
         theSpawnPoint = FindObjectOfType<SpawnPointController>();
         if (theSpawnPoint == null)
         {
-            theSpawnPoint = Instantiate(spawnPointObject, (Vector3)startPoint.tilePosition, Quaternion.identity).GetComponent<SpawnPointController>();
+            theSpawnPoint = Instantiate(spawnPointObject, startPoint.tilePosition, Quaternion.identity).GetComponent<SpawnPointController>();
 
 
             MessageHub.PushQueue(new Message(MessageType.SpawnPointStartedInPlayerLocation, GameManager.instance.tilemap.WorldToCell(startPoint.transform.position)));
@@ -670,8 +668,7 @@ public class GameManager : MonoBehaviour
         {
             // open[0] is always the lowest-f node, because the list is re-sorted after every
             // expansion.
-            Vector3Int[] neighbours = new Vector3Int[4];
-            open[0].GetNeighbours(out neighbours);
+            open[0].GetNeighbours(out Vector3Int[] neighbours);
             foreach (Vector3Int neighbour in neighbours)
             {
                 // if neighbour is in closed list continue - already traversed
@@ -749,7 +746,6 @@ public class GameManager : MonoBehaviour
 
     private void OnLevelFailed(Message obj)
     {
-        PlayerController player = (PlayerController)obj.data;
         gameState = GameState.LevelTransition;
     }
     
@@ -876,7 +872,7 @@ public class GameManager : MonoBehaviour
         {
             walkSequenceTarget = GameObject.Instantiate(walkSequenceTargetPrefab, this.transform);
         }
-        walkSequenceTarget.gameObject.SetActive(true);
+        walkSequenceTarget.SetActive(true);
         walkSequenceTarget.transform.position = tilemap.CellToWorld(tilemapPosition);
     }
 
@@ -888,7 +884,7 @@ public class GameManager : MonoBehaviour
         else
         {
             walkSequenceTarget.transform.position = this.transform.position;
-            walkSequenceTarget.gameObject.SetActive(false);
+            walkSequenceTarget.SetActive(false);
         }
     }
 

@@ -154,9 +154,9 @@ public class PlayerData
         wr.Write(zoomAmount);
         wr.Write(skipDemoPanelUsed);
 
-        foreach (object levelData in levels.Values)
+        foreach (LevelData levelData in levels.Values)
         {
-            ((LevelData)levelData).Serialize(wr);
+            levelData.Serialize(wr);
         }
 
         wr.Write(unlockedBranches.Count);

@@ -36,8 +36,8 @@ public class PortalController : TileUpdater
     /// </summary>
     void Awake()
     {
-        outerCircle = transform.GetChild(0).GetComponent<Transform>();
-        innerCircle = transform.GetChild(1).GetComponent<Transform>();
+        outerCircle = transform.GetChild(0);
+        innerCircle = transform.GetChild(1);
     }
 
     protected override void OnPlayerMoved(Message msg)

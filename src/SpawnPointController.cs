@@ -113,9 +113,7 @@ public class SpawnPointController : MonoBehaviour
 
     void OnStartAtPlayerLocation(Message obj)
     {
-        var p = (Vector3Int)obj.data;
-
-        tilePosition = p;
+        tilePosition = (Vector3Int)obj.data;
         transform.position = GameManager.instance.tilemap.CellToWorld(GameManager.instance.startPoint.tilePosition);
     }
 
@@ -194,7 +192,7 @@ public class SpawnPointController : MonoBehaviour
 
         // Tiles already flown use the chessboard distance, counting a diagonal step as one tile;
         // for example, an origin at (0,0) and a portal at (3,2) give 3.
-        var distToHit = Mathf.RoundToInt(Mathf.Max(Mathf.Abs(inputPortalPosition.x - ogOfFlightPosition.x), Mathf.Abs(inputPortalPosition.y - ogOfFlightPosition.y)));
+        var distToHit = Mathf.Max(Mathf.Abs(inputPortalPosition.x - ogOfFlightPosition.x), Mathf.Abs(inputPortalPosition.y - ogOfFlightPosition.y));
 
 
         // The remaining range counts the landing tile as step 0, so the loop checks one extra
@@ -207,7 +205,7 @@ public class SpawnPointController : MonoBehaviour
         var tilesToFly = 0;
         for (int i = 0; i < remainingDist; i++)
         {
-            var explorationPos = portalLandTileWorldPos + tileStep * Mathf.Round(i);
+            var explorationPos = portalLandTileWorldPos + tileStep * i;
             var tpos = GameManager.instance.tilemap.WorldToCell(explorationPos);
             var isDiagonal = false;
 
@@ -243,7 +241,7 @@ public class SpawnPointController : MonoBehaviour
             tilesToFly = i;
         }
 
-        currentTargetPosition = portalLandTileWorldPos + tileStep * Mathf.Round(tilesToFly);
+        currentTargetPosition = portalLandTileWorldPos + tileStep * tilesToFly;
         currentTargetedTilePosition = GameManager.instance.tilemap.WorldToCell(currentTargetPosition);
         transform.position = portalLandTileWorldPos;
 

@@ -26,7 +26,7 @@ public class SpawnPointInfluencableSwitch : SwitchObject
     void OnSpawnPointReachedTile(Message obj)
     {
 
-        var spawnPoint = ((SpawnPointController)obj.data);
+        var spawnPoint = (SpawnPointController)obj.data;
 
         // Any landing or return elsewhere switches this switch off; landing on it switches it on.
         if (spawnPoint.tilePosition != tilemapPosition)

@@ -50,8 +50,6 @@ public class ThrowDistanceLineController : MonoBehaviour
         for (int i = 0; i <= data.length ; i++)
         {
             Vector3Int nPos = data.dir * i;
-            // The results t, tX and tY are never read; only IsTileWalkable decides the colours.
-            var t = GameManager.instance.tilemap.GetTile(GameManager.instance.playerPosition + nPos);
             var tpos = data.player.playerPos + nPos;
             // Once a block is hit, every later point stays red as well.
             if(foundBlock)
@@ -79,8 +77,6 @@ public class ThrowDistanceLineController : MonoBehaviour
                     // A diagonal step is blocked only when both side cells it passes between are
                     // unwalkable.
                     var tileToCheckY = tpos + new Vector3Int(0, -data.dir.y, 0);
-                    var tX = GameManager.instance.tilemap.GetTile(tileToCheckX);
-                    var tY = GameManager.instance.tilemap.GetTile(tileToCheckY);
                     if(!GameManager.IsTileWalkable(tileToCheckX) && !GameManager.IsTileWalkable(tileToCheckY))
                     {
                         foundBlock = true;
@@ -99,7 +95,7 @@ public class ThrowDistanceLineController : MonoBehaviour
             }
 
             // Points are relative to this object, and z is set to 1 for each point.
-            positions[i] = Vector3.zero + (Vector3)(data.dir*i);
+            positions[i] = nPos;
             positions[i].z = 1f;
         }
 

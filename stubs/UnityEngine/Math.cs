@@ -366,8 +366,8 @@ namespace UnityEngine
         public Vector3Int position, size;
         public BoundsInt(Vector3Int position, Vector3Int size) { this.position = position; this.size = size; }
         public BoundsInt(int x, int y, int z, int sx, int sy, int sz) : this(new Vector3Int(x, y, z), new Vector3Int(sx, sy, sz)) { }
-        public int xMin => position.x; public int yMin => position.y; public int zMin => position.z;
-        public int xMax => position.x + size.x; public int yMax => position.y + size.y; public int zMax => position.z + size.z;
+        public int xMin => position.x; public int yMin => position.y;
+        public int xMax => position.x + size.x; public int yMax => position.y + size.y;
         public override string ToString() => $"Position: {position}, Size: {size}";
     }
 

@@ -49,18 +49,6 @@ namespace UnityEngine.Tilemaps
                 return new BoundsInt(new Vector3Int(xMin, yMin, zMin), new Vector3Int(xMax - xMin + 1, yMax - yMin + 1, zMax - zMin + 1));
             }
         }
-
-        /// <summary>Tiles of the block, x fastest, then y, then z.</summary>
-        public TileBase[] GetTilesBlock(BoundsInt bounds)
-        {
-            var result = new TileBase[System.Math.Max(0, bounds.size.x * bounds.size.y * bounds.size.z)];
-            int i = 0;
-            for (int z = bounds.zMin; z < bounds.zMax; z++)
-                for (int y = bounds.yMin; y < bounds.yMax; y++)
-                    for (int x = bounds.xMin; x < bounds.xMax; x++)
-                        result[i++] = GetTile(new Vector3Int(x, y, z));
-            return result;
-        }
     }
 
     public class TilemapRenderer : Renderer { }
