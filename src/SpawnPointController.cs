@@ -126,7 +126,6 @@ public class SpawnPointController : MonoBehaviour
 
     void OnSpawnPointThrowCancelled(Message obj)
     {
-        var plr = (PlayerController)obj.data;
     }
 
     void OnWallActivated(Message obj)
@@ -182,9 +181,6 @@ public class SpawnPointController : MonoBehaviour
         var portalLandTileWorldPos = GameManager.instance.tilemap.CellToWorld(exitPortalPosition);
         var tileDiff = tileDistanceToTraverse.normalized;
 
-        var newTargetTile = currentTargetedTilePosition + GameManager.instance.tilemap.CellToWorld(exitPortalPosition);
-        var newTargetTilePos = GameManager.instance.tilemap.WorldToCell(newTargetTile);
-
         var tileSize = GameManager.instance.tilemap.cellSize;
         var tileDir = new Vector3(Mathf.Abs(tileDiff.x) > 0 ? Mathf.Sign(tileDiff.x) : 0, Mathf.Abs(tileDiff.y) > 0 ? Mathf.Sign(tileDiff.y) : 0, Mathf.Abs(tileDiff.z) > 0 ? Mathf.Sign(tileDiff.z) : 0);
         // One tile in the flight direction, scaled by the cell size.
@@ -220,9 +216,6 @@ public class SpawnPointController : MonoBehaviour
             {
                 var tileXBehindCurrent = tpos - new Vector3Int((int)tileDir.x, 0, 0);
                 var tileYBehindCurrent = tpos - new Vector3Int(0, (int)tileDir.y, 0);
-
-                var tilebase = GameManager.instance.tilemap.GetTile(tileXBehindCurrent);
-                var tileybase = GameManager.instance.tilemap.GetTile(tileYBehindCurrent);
 
                 if (!GameManager.IsTileWalkable(tileXBehindCurrent))
                     xSideBlocked = true;
