@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -79,7 +78,6 @@ namespace UnityEngine
     {
         public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public int cullingMask = -1;
 
@@ -133,18 +131,17 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The phone's vibration call is counted.</summary>
+    /// <summary>The phone's own vibration call; the stand-in has no motor to run.</summary>
     public static class Handheld
     {
-        public static int vibrateCount;
-        public static void Vibrate() => vibrateCount++;
+        public static void Vibrate() { }
     }
 
     /// <summary>
     /// Stands for the phone through Java: UnityPlayer.currentActivity.getSystemService("vibrator") gives the
     /// vibrator, whose vibrate(duration) calls are recorded in <see cref="vibrations"/>. Nothing else is faked.
     /// </summary>
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         /// <summary>Durations passed to vibrator.vibrate, in call order.</summary>
         public static readonly List<long> vibrations = new List<long>();
@@ -169,7 +166,6 @@ namespace UnityEngine
             if (className == "android.os.Vibrator" && methodName == "vibrate" && args.Length == 1 && args[0] is IConvertible)
                 vibrations.Add(Convert.ToInt64(args[0]));
         }
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

@@ -55,7 +55,7 @@ namespace UnityEngine
             loadedScenes.Clear(); activeScene = null; ddolScene = NewDdol();
             building = false; buildTarget = null; wakeList = null; inEndOfFrame = false;
             frameCount = 0; time = 0;
-            Input.ResetState(); Screen.ResetState(); Handheld.vibrateCount = 0;
+            Input.ResetState(); Screen.ResetState();
             AndroidJavaObject.vibrations.Clear();
             Analytics.AnalyticsEvent.sent.Clear();
             SceneManager.ClearHandlers();
@@ -400,7 +400,6 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- scenes
 
-        internal static int SceneCount => registered.Count;
         internal static int IndexOf(string name) => registered.FindIndex(r => r.name == name);
 
         internal static AsyncOperation RequestLoad(int index, LoadSceneMode mode)

@@ -66,7 +66,6 @@ namespace UnityEngine
             set { var p = new Vector3[Math.Max(0, value)]; Array.Copy(positions, p, Math.Min(p.Length, positions.Length)); positions = p; }
         }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public void SetPositions(Vector3[] newPositions) { for (int i = 0; i < Math.Min(newPositions.Length, positions.Length); i++) positions[i] = newPositions[i]; }
         public int GetPositions(Vector3[] output) { int n = Math.Min(output.Length, positions.Length); Array.Copy(positions, output, n); return n; }
     }
@@ -78,7 +77,6 @@ namespace UnityEngine
         public bool isPlaying => playing;
         public int emittedCount { get; private set; }
         public void Play() => playing = true;
-        public void Stop() => playing = false;
         public void Emit(int count) => emittedCount += count;
     }
 
@@ -91,11 +89,9 @@ namespace UnityEngine
         public float pitch = 1f;
         public AudioClip clip;
         AudioClip _lastPlayedClip;
-        float _lastPlayedVolume;
         public AudioClip lastPlayedClip => _lastPlayedClip;
-        public float lastPlayedVolume => _lastPlayedVolume;
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) { _lastPlayedClip = clip; _lastPlayedVolume = volumeScale; }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { _lastPlayedClip = clip; }
     }
 
     // ---------------------------------------------------------------- animator

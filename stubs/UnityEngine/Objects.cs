@@ -14,7 +14,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => instanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -126,7 +125,7 @@ namespace UnityEngine
                 return Engine.ReplaceTransform(this);
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rtp in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (var rtp in new[] { req.m_Type0 })
                     if (rtp != null && GetComponent(rtp) == null) AddComponent(rtp);
             var c = (Component)Activator.CreateInstance(type, true);
             Engine.AttachComponent(this, c);
@@ -203,7 +202,6 @@ namespace UnityEngine
         }
         internal virtual void EnabledChanged() { }
         internal void SetEnabledSilently(bool v) => _enabled = v;
-        public bool isActiveAndEnabled => _enabled && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -269,10 +267,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute

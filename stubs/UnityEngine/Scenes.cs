@@ -47,7 +47,6 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseActiveSceneChanged(Scene a, Scene b) => Raise(() => activeSceneChanged?.Invoke(a, b));
         static void Raise(Action a) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
 
-        public static int sceneCountInBuildSettings => Engine.SceneCount;
         public static Scene GetActiveScene() => new Scene(Engine.activeScene);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)

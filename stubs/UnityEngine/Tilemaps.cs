@@ -18,12 +18,7 @@ namespace UnityEngine.Tilemaps
         public Tile(string name) : base(name) { }
     }
 
-    public struct TileAnimationData
-    {
-        public Sprite[] animatedSprites { get; set; }
-        public float animationSpeed { get; set; }
-        public float animationStartTime { get; set; }
-    }
+    public struct TileAnimationData { }
 
     public class Tilemap : Behaviour
     {

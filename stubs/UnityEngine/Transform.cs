@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = Quaternion.Normalize(value); }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 
         internal Matrix4x4 localToWorldMatrix
         {
@@ -53,7 +52,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -112,9 +110,5 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
-    public sealed class RectTransform : Transform
-    {
-        public Vector2 anchoredPosition;
-        public Vector2 sizeDelta = new Vector2(100, 100);
-    }
+    public sealed class RectTransform : Transform { }
 }
